@@ -1,0 +1,22 @@
+using TorvaNia.Base.Models;
+using TorvaNia.Base.Services;
+using TorvaNia.Base.Utilities;
+using TorvaNia.Base.Views.StoreLocator;
+using TorvaNia.Base.ViewModels.StoreLocator;
+using Xamarin.Forms;
+using TorvaNia.RxWebApi;
+
+
+namespace TorvaNia.Base.Controllers
+{
+    /// <summary>
+    /// Implicit values run 0 to 3. Inserting shifts later members.
+    /// </summary>
+    public enum StoreLocatorPages
+    {
+        StoreSearch,
+        StoreList,
+        StoreMap,
+        StoreDetails
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using TorvaNia.Base.Services;
+using TorvaNia.Base.Services.Diagnostics;
+
+
+namespace TorvaNia.Base.UIControls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DividerView : ContentView
+    {
+        public static readonly BindableProperty MarginPropertyName = BindableProperty.Create
+           (
+               propertyName: "Margin",
+               returnType: typeof(Thickness),
+               declaringType: typeof(string),
+               defaultValue: new Thickness(0,0,0,0),
+               defaultBindingMode: BindingMode.TwoWay
+           );
+
+        public Thickness DividerMargin
+        {
+            get
+            {
+                ThicknessTypeConverter converter = new ThicknessTypeConverter();
+                object value = this.GetValue(MarginPropertyName);
+                return (Thickness)value;
+            }
+            set
+            {
+                this.SetValue(MarginPropertyName, value);
+                // The image copies the margin only when it is built, so it is rebuilt to show the
+                // new value.
+                this.RebuildLayout();
+            }
+        }
+
+        public DividerView()
+        {
+            this.InitializeComponent();
+
+            // If building the image fails, the error is logged and not thrown, so the view stays
+            // empty instead of breaking the page.
+            try
+            {
+                this.RebuildLayout();
+            }
+            catch (Exception e)
+            {
+                Analytics.LogException(e);
+            }
+        }
+
+        void RebuildLayout()
+        {
+            ImageSource ImageSrc = (ImageSource)Images.ShadowDivider;
+
+            // The height is fixed at 20, and Fill stretches the shadow across the full width.
+            Image image = new Image
+            {
+                Source = ImageSrc,
+                HeightRequest = 20,
+                Aspect = Aspect.Fill,
+                Margin = DividerMargin
+            };
+
+            this.Content = image;
+        }
+    }
+}

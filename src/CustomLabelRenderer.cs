@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+/// <summary>
+/// Overrides nothing, so labels render exactly as LabelRenderer renders them.
+/// </summary>
+public class CustomLabelRenderer : LabelRenderer
+{
+    public CustomLabelRenderer()
+    {
+    }
+}
