@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using TorvaNia.Base.Services;
 using TorvaNia.Base.Views;
 using TorvaNia.Base.Controllers;
+using TorvaNia.Droid;
+using Firebase.Messaging;
 
 namespace TorvaNia
 {
@@ -27,6 +29,24 @@ namespace TorvaNia
             });
 
             Init();
+        }
+
+        protected override void OnStart()
+        {
+            SubscribeToFCM();
+        }
+
+        /// <summary>
+        /// Subscribes this device to the FCM topic "maint". The call returns at once. The
+        /// subscription finishes later on the returned task, which reports only to the three
+        /// listeners attached below.
+        /// </summary>
+        protected void SubscribeToFCM()
+        {
+            var js = FirebaseMessaging.Instance.SubscribeToTopic("maint");
+            js.AddOnSuccessListener(new FCMOnSuccessListener<Java.Lang.Void>(data => { }));
+            js.AddOnFailureListener(new FCMOnFailureListener(ex => { }));
+            js.AddOnCompleteListener(new FCMOnCompleteListener<Java.Lang.Void>(t => { }));
         }
 
         public void Init()

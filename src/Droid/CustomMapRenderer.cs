@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Graphics;
-using Android.Gms.Maps.Model;
 using Xamarin.Forms.Platform.Android;
 using TorvaNia;
 using TorvaNia.Base;

@@ -1,7 +1,6 @@
 using Android.Util;
 using Java.Security;
 using Java.Security.Cert;
-using Java.Security.Spec;
 using Javax.Net.Ssl;
 using Xamarin.Android.Net;
 

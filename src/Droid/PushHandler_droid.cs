@@ -191,7 +191,8 @@ namespace TorvaNia.Droid
 
         public Notification ParseNotification<T>(T data)
         {
-            return null;
+            var message = data as PushMessage;
+            return new Notification { Title = message?.Title, Message = message?.Alert };
         }
         #endregion
 

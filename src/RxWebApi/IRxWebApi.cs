@@ -84,7 +84,7 @@ namespace TorvaNia.RxWebApi
         Task<ApiResponse<string>> RecoverLogin(EmailInfo info);
         Task<ApiResponse<string>> RecoverUserName(EmailInfo info);
         Task<ApiResponse<string>> VerifySession(Guid sessionId);
-        Task<ApiResponse<string>> PDXResetPassword(PDXResetPasswordInfo info);
+        Task<ApiResponse<string>> PRILALIOResetPassword(PRILALIOResetPasswordInfo info);
         /// <summary>
         /// Takes the account as a plain string rather than an info object.
         /// </summary>

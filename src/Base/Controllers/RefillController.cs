@@ -7,12 +7,10 @@ using TorvaNia.Base.Services;
 using TorvaNia.Base.Views;
 using TorvaNia.Base.Models;
 using TorvaNia.Configs;
-using TorvaNia.Base.Services.Tasks;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
 using TorvaNia.Base.Services.Diagnostics;
 using TorvaNia.Base.i18n;
-using TorvaNia.Base.Listeners;
 
 namespace TorvaNia.Base.Controllers
 {
@@ -309,7 +307,7 @@ namespace TorvaNia.Base.Controllers
 
             if (result.error == true)
             { //Something went bad.
-                throw new UserException("Invalid Rx Number!", result.errorMessage) { TextAlignment = TextAlignment.Center };
+                throw new UserException(AppResources.Get("MedSyncInfo_Title"), result.errorMessage) { TextAlignment = 0 };
             }
 
             return result.errorMessage;
@@ -324,7 +322,7 @@ namespace TorvaNia.Base.Controllers
 
             if (result.error == true)
             { //Something went bad.
-                throw new UserException("Invalid Rx Number!", result.errorMessage) { TextAlignment = TextAlignment.Center };
+                throw new UserException("Invalid Rx Number!", result.errorMessage) { TextAlignment = 0 };
             }
 
             return result.data;
@@ -347,7 +345,7 @@ namespace TorvaNia.Base.Controllers
 
                 if (result.error)
                 { //Something went bad.
-                    throw new UserException("Invalid Rx Number!", result.errorMessage) { TextAlignment = TextAlignment.Center };
+                    throw new UserException("Invalid Rx Number!", result.errorMessage) { TextAlignment = 0 };
                 }
 
                 data.RxNumbers[i].RxNumber = result.data;
@@ -398,11 +396,11 @@ namespace TorvaNia.Base.Controllers
                         else
                         {
                             // Marks all earlier steps done and clears pickup time and review, so
-                            // GetNextPage returns PickupTime, or Review when the pickup step is
-                            // disabled.
+                            // GetNextPage returns PickupTime; when the pickup step is skipped the
+                            // Rx numbers step is reopened instead.
                             data.IsFinishedSelectStore = true;
                             data.IsFinishedContact = true;
-                            data.IsFinishedRxNumber = true;
+                            data.IsFinishedRxNumber = Features.IsEnableRefillPickupTime && !data.bTreatAsTransfer;
                             data.IsFinishedPickupTime = false;
                             data.IsFinishedReview = false;
 

@@ -1,8 +1,5 @@
 using TorvaNia.Base.Models;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Settings;
-using TorvaNia.Base.ViewModels.Refill;
-using TorvaNia.Base.Views.Refill;
 using Xamarin.Forms;
 using TorvaNia.Base.ViewModels;
 using TorvaNia.Base.i18n;

@@ -13,7 +13,6 @@ using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using TorvaNia.Base.Services.Diagnostics;
 using TorvaNia.Base.i18n;
-using TorvaNia.Base.Listeners;
 
 namespace TorvaNia.Base.Controllers
 {

@@ -1,8 +1,5 @@
 using TorvaNia.Base.Models;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Utilities;
-using TorvaNia.Base.Views.StoreLocator;
-using TorvaNia.Base.ViewModels.StoreLocator;
 using Xamarin.Forms;
 using TorvaNia.RxWebApi;
 

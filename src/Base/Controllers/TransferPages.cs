@@ -1,12 +1,8 @@
 using Xamarin.Forms;
 using TorvaNia.Base.Models;
-using TorvaNia.Base.ViewModels.Refill;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Views.Refill;
-using TorvaNia.Base.ViewModels;
 using TorvaNia.Base.i18n;
 using TorvaNia.RxWebApi;
-using TorvaNia.Base.Settings;
 
 namespace TorvaNia.Base.Controllers
 {

@@ -2,7 +2,7 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using TorvaNia.Base.Controllers;
 using TorvaNia.Configs;
-using TorvaNia.Diagnostics;
+using TorvaNia.Base.Services.Diagnostics;
 using System;
 using System.Collections.Generic;
 using Xamarin.Essentials;

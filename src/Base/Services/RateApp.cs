@@ -2,7 +2,7 @@ using Plugin.StoreReview;
 using TorvaNia.Base.Controllers;
 using TorvaNia.Base.UIControls;
 using TorvaNia.Configs;
-using TorvaNia.Diagnostics;
+using TorvaNia.Base.Services.Diagnostics;
 using Xamarin.Forms;
 
 namespace TorvaNia.Base.Services

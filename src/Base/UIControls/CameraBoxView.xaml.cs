@@ -1,4 +1,3 @@
-using TorvaNia.Base.Constants;
 using Xamarin.Forms;
 
 namespace TorvaNia.Base.UIControls

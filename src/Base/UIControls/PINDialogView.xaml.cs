@@ -38,9 +38,12 @@ namespace TorvaNia.Base.UIControls
             Pin = pin;
             Patient = patient;
 
-            // The SMS opt-in controls are only ever made visible here and never hidden again, so a
-            // later Set with the flag off leaves them showing.
+            // The SMS opt-in controls are hidden and unticked first, then shown only for a patient
+            // who may opt in.
             ShowCheckbox = Pin.isShowSMSCheckbox;
+            smsCheckBox.Checked = false;
+            smsCheckBox.IsVisible = false;
+            smsCheckBoxLabel.IsVisible = false;
             if (Pin.isShowSMSCheckbox)
             {
                 smsCheckBox.IsVisible = true;

@@ -7,6 +7,9 @@ namespace TorvaNia.Base.UIControls
 {
 	public partial class PrescriptionItem : ContentView
 	{
+		private PrescriptionItem @this;
+		private BatchRefillCheckBox refillCheckBox;
+
 		private void InitializeComponent()
 		{
 			DrugNameConverter drugNameConverter = new DrugNameConverter();

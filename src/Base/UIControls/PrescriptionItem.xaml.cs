@@ -67,8 +67,8 @@ namespace TorvaNia.Base.UIControls
             set { SetValue(ClickCommandProperty, value); }
         }
 
-        public static BindableProperty PrescriptionProperty = 
-            BindableProperty.Create(propertyName: "Prescription", returnType: typeof(PatientProfile), declaringType: typeof(PrescriptionItem), defaultValue: null);
+        public static BindableProperty PrescriptionProperty =
+           BindableProperty.Create("Prescription", typeof(PatientProfile), typeof(PrescriptionItem), new PatientProfile(), BindingMode.TwoWay);
 
         public PatientProfile Prescription
         {
@@ -76,8 +76,12 @@ namespace TorvaNia.Base.UIControls
             set { SetValue(PrescriptionProperty, value); }
         }
 
+        /// <summary>
+        /// IsRefillable binds two-way, so a change made inside the control is written back to the
+        /// bound source.
+        /// </summary>
         public static BindableProperty IsRefillableProperty =
-            BindableProperty.Create(propertyName: "IsRefillable", returnType: typeof(bool), declaringType: typeof(PrescriptionItem));
+           BindableProperty.Create("IsRefillable", typeof(bool), typeof(PrescriptionItem), false, BindingMode.TwoWay);
 
         public bool IsRefillable
         {
@@ -86,7 +90,7 @@ namespace TorvaNia.Base.UIControls
         }
 
         public static BindableProperty IsAutofillProperty =
-            BindableProperty.Create(propertyName: "IsAutofill", returnType: typeof(bool), declaringType: typeof(PrescriptionItem));
+           BindableProperty.Create("IsAutofill", typeof(bool), typeof(PrescriptionItem), false, BindingMode.OneWay);
 
         public bool IsAutofill
         {
@@ -94,8 +98,12 @@ namespace TorvaNia.Base.UIControls
             set { SetValue(IsAutofillProperty, value); }
         }
 
+        /// <summary>
+        /// Defaults to zero on every side; the binding is one-way, so the control never writes this
+        /// margin back.
+        /// </summary>
         public static BindableProperty LastLabelMarginProperty =
-            BindableProperty.Create(propertyName: "LastLabelMargin", returnType: typeof(Thickness), declaringType: typeof(PrescriptionItem));
+           BindableProperty.Create("LastLabelMargin", typeof(Thickness), typeof(PrescriptionItem), new Thickness(0, 0, 0, 0), BindingMode.OneWay);
 
         public Thickness LastLabelMargin
         {

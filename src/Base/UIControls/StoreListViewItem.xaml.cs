@@ -1,5 +1,4 @@
 using System;
-using TorvaNia.Base.Classes;
 using TorvaNia.Base.Controllers;
 using TorvaNia.Base.i18n;
 using TorvaNia.Base.Services;
@@ -251,9 +250,9 @@ namespace TorvaNia.Base.UIControls
                             Margin = new Thickness(0, 10, 0, 0),
                         };
 
-                        // With exactly three filters, icons use columns 2 to 4; with fewer they
+                        // With three or more filters, icons use columns 2 to 4; with fewer they
                         // start at column 3, so two filters land in columns 3 and 4.
-                        int columnPosition = Filters.Length == 3 ? 2 : 3; 
+                        int columnPosition = Filters.Length >= 3 ? 2 : 3; 
                         storeListItem.Children.Add(filterIcon, i + columnPosition, 1);
                     }
                 }

@@ -19,7 +19,8 @@ namespace TorvaNia.Base.Views
     {
         bool FromSettings;
 
-        public bool FingerPrintEligible { get; set; }
+        bool fingerPrintEligible;
+        public bool FingerPrintEligible { get { return fingerPrintEligible; } set { fingerPrintEligible = value; OnPropertyChanged(); } }
 
         public AccountLogin(bool fromSettings = false, bool fromProfile = false)
         {

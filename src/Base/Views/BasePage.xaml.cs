@@ -319,6 +319,8 @@ namespace TorvaNia.Base.Views
         /// </summary>
         public void RefreshPageIfNeeded()
         { 
+            // Initial setup first, so that it does not undo the refreshed layout later.
+            OnFirstAppearing();
             if (PageFlags.HasFlag(PageAttribute.PageNeedsRefresh))
 			{
 				OnPageRefreshed();

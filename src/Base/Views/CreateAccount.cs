@@ -7,6 +7,20 @@ namespace TorvaNia.Base.Views {
 
     public partial class CreateAccount : BasePage {
 
+        private StackLayout TopView;
+        private UIControls.TextBox FirstName;
+        private UIControls.TextBox LastName;
+        private UIControls.TextBox Dob;
+        private UIControls.TextBox RxNumber;
+        private UIControls.TextBox Email;
+        private UIControls.TextBox Username;
+        private UIControls.TextBox Password;
+        private UIControls.TextBox PasswordConfirm;
+        private Label PasswordInstructions;
+        private StackLayout ButtonsView;
+        private UIControls.CheckBox TermsOfUse;
+        private Button CreateAccountButton;
+
         private void InitializeComponent() {
             var rootLayout = new StackLayout();
             rootLayout.VerticalOptions = LayoutOptions.FillAndExpand;

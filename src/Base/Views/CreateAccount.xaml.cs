@@ -66,6 +66,7 @@ namespace TorvaNia.Base.Views
             }
 
             PasswordInstructions.Text = restrictions;
+            TermsOfUse.Checked = this.Data.IsAcceptedTOS;
         }
 
         private async void ViewTerms_Clicked(object sender, EventArgs e)
@@ -136,7 +137,7 @@ namespace TorvaNia.Base.Views
                 var page = await AccountController.Validate(false);
 
                 NavController.SwitchPage(page, false);
-            }, reverseAnimation: false);
+            });
         }
 
         /// <summary>
@@ -149,7 +150,7 @@ namespace TorvaNia.Base.Views
             {
                 var page = await AccountController.Validate(false);
                 NavController.SwitchPage(page, false);
-            }, reverseAnimation: false);
+            });
             return true;
         }
 

@@ -6,7 +6,6 @@ using TorvaNia.Base.i18n;
 using System.Threading.Tasks;
 using TorvaNia.Base.Controllers;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Services.Firebase;
 namespace TorvaNia.Base.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]	
@@ -24,7 +23,7 @@ namespace TorvaNia.Base.Views
 			// bind ProfileBtnLabel and IsShowAddPatient through this page.
 			Content.BindingContext = this;
 			InitializeComponent();
-			TitleBar.TitleBarText = AppResources.Get("RecoverPassword_Title");
+			TitleBar.TitleBarText = AppResources.Get("CreateAccount_Title");
         }
 
         async void ViewProfile_Clicked(object sender, EventArgs e)

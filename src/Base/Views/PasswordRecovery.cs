@@ -87,7 +87,7 @@ namespace TorvaNia.Base.Views
                 // The server reply is kept in resetToken but not read; reaching this point counts
                 // as success, since the success alert and page switch come straight after the
                 // awaited call.
-                NavController.SwitchPage(await AccountController.Validate(false), true, AnimationHelper.Slide_Right);
+                NavController.SwitchPage(await AccountController.Validate(false), true, 1);
             }, AppResources.Get("RecoverPassword_AlertTitle"));
         }
 
@@ -97,7 +97,7 @@ namespace TorvaNia.Base.Views
             {
                 // Passes false where Send passes true, so leaving here makes no change to the
                 // account.
-                NavController.SwitchPage(await AccountController.Validate(false), false, AnimationHelper.Slide_Right);
+                NavController.SwitchPage(await AccountController.Validate(false), false, 1);
             });
         }
 
@@ -109,7 +109,7 @@ namespace TorvaNia.Base.Views
         {
             await ShowActivityIndicator(async () =>
             {
-                NavController.SwitchPage(await AccountController.Validate(false), false, AnimationHelper.Slide_Right);
+                NavController.SwitchPage(await AccountController.Validate(false), false, 1);
             });
             return true;
         }

@@ -132,6 +132,7 @@ namespace TorvaNia.Base.Views
 
         protected override void OnAppearing()
 		{
+            base.OnAppearing();
             PatientSessionTimer.ResetTimer();
             _prescriptionDetailShowing = false;
 		}
@@ -432,10 +433,8 @@ namespace TorvaNia.Base.Views
                 };
                 RefillButtons.RightButtonClicked += delegate (object source, EventArgs args)
                 {
-                    // The timer stops before the batch starts, and every early return above leaves
-                    // it stopped. Because OnAppearing resets the timer, it only runs again when
-                    // this page reappears.
-                    PatientSessionTimer.StopTimer();
+                    // The timer keeps running while the batch is checked; leaving the page stops
+                    // it (OnDisappearing).
                     StartBatchRefill();
                 };
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using TorvaNia.Base.Controllers;
-using TorvaNia.Base.Helpers.StateSavers;
 using TorvaNia.Base.ViewModels;
 using TorvaNia.RxWebApi;
 using Xamarin.Forms;

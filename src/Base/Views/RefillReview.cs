@@ -150,7 +150,7 @@ namespace TorvaNia.Base.Views
                 Data.IsFinishedReview = false;
                 Controllers.NavController.SwitchPage(await Controllers.RefillController.GetNextPage(Data), false, 1);
             },
-            i18n.AppResources.Get("RefillReview_RxLabel"));
+            i18n.AppResources.Get("RefillReview_StoreLabel"));
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace TorvaNia.Base.Views
                 Data.IsFinishedReview = false;
                 Controllers.NavController.SwitchPage(await Controllers.RefillController.GetNextPage(Data), false, 1);
             },
-            i18n.AppResources.Get("RefillReview_RxLabel"));
+            ContactLabel);
         }
 
         /// <summary>

@@ -239,11 +239,11 @@ namespace TorvaNia.Base.Views
             }
 
             // The blank box goes after the saved numbers. With ten saved it is added hidden,
-            // keeping the visible limit at ten. The required flag is true here, but only the first
-            // saved box is marked required.
+            // keeping the visible limit at ten. It is required only when no number is saved, as
+            // otherwise the first saved box is the required one.
             if (Data.RxNumbers == null || Data.RxNumbers.Count < 10)
             {
-                AddNewRxTextBox("", true, true);
+                AddNewRxTextBox("", true, Data.RxNumbers == null || Data.RxNumbers.Count == 0);
             }
             else
             {
@@ -307,6 +307,7 @@ namespace TorvaNia.Base.Views
                         rxNumbers.Add(new RxNumberInfo
                         {
                             RxNumber = rxTxt.Text,
+                            IsAutofill = Data.RxNumbers?.Find(rx => rx.RxNumber == rxTxt.Text)?.IsAutofill ?? false,
                             RxEntryMethod = rxTxt.RxEntryMethod,
                             vcCompanyStoreID = rxTxt.CompanyStoreID
                         });

@@ -178,6 +178,7 @@ namespace TorvaNia.Base.Views
             InitializeComponent();
 
             TitleBar.TitleBarText = "Settings";
+            DisplayVersionLabel.Text = new AppText().DisplayVersion;
 
             if (!AppConfigs.IsBiometricsEnabled|| AppConfigs.IsSpecialPatientProfile)
             {

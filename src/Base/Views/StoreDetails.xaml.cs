@@ -161,7 +161,7 @@ namespace TorvaNia.Base.Views
             var pin = new Pin
             {
                 Position = position,
-                Label = "Test",
+                Label = Store.nvcStoreName,
                 Type = PinType.Place
             };
             map.Pins.Add(pin);

@@ -282,7 +282,6 @@ namespace TorvaNia.Base.Views
 
 					GeneratedCheckboxView = filtersView;
 				}
-				CheckboxesView.Children.Add(GeneratedCheckboxView);
 			}
 			else
 			{
@@ -457,7 +456,7 @@ namespace TorvaNia.Base.Views
 								{ new BoxView { BackgroundColor = Color.DarkGray }, 0, 4, 1, 2 }
 							}
 						},
-						StoreListViewCtrl = new StoreListView(Data, Data.currentStoreList, GetFilters(), this)
+						(StoreListViewCtrl = new StoreListView(Data, Data.currentStoreList, GetFilters(), this))
 					}
 				};
 				GeneratedStoreListView = storeListView;

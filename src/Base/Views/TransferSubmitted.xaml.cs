@@ -6,7 +6,6 @@ using TorvaNia.Base.Services;
 using TorvaNia.Base.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TorvaNia.Base.CacheModels;
 using TorvaNia.Base.Services;
 
 namespace TorvaNia.Base.Views

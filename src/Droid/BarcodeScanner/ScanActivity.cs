@@ -10,7 +10,6 @@ using TorvaNia.Base.Models;
 using TorvaNia.Base.i18n;
 using Android.Content.PM;
 using System;
-using TorvaNia.Shared.Models;
 using ScanditBarcodePicker.Android.Recognition;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using Java.Lang;
 using TorvaNia.Base.BarcodeScanner;
 using Xamarin.Forms;
-using TorvaNia.Shared.Util;
 using Android.App;
 using Android.Content;
 using System.Threading.Tasks;

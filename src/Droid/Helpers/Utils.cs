@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Provider;
 using Android.Runtime;
 using Android.Widget;
 

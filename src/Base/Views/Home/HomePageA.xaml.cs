@@ -211,7 +211,7 @@ namespace TorvaNia.Base.Views.Home
                             // When the final entry of the custom order lands alone in the left
                             // column, it spans both columns so a single tile does not sit
                             // half-width.
-                            if (i + 1 == ProcessControllerFactory.CustomMenuAOrder.Count)
+                            if (i + 1 == ProcessControllerFactory.CustomMenuAOrder.Count(t => menuItems.Exists(a => a.Title == t)))
                             {
                                 View singleItem = GetMenuItemView(item);
                                 // Grid.Children.Add takes (view, left, top), so columnIndex is

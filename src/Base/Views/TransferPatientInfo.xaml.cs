@@ -115,9 +115,7 @@ namespace TorvaNia.Base.Views {
             {
                 message = message + string.Format("\n - {0}", lastName.LabelText);
             }
-            // A birth date equal to today's date counts as missing, so a value that defaulted to
-            // today is listed like an empty field.
-            if (Data.ImageTransfer.dtDateOfBirth == Convert.ToDateTime(DateTime.Today))
+            if (string.IsNullOrEmpty(dateOfBirth.Text))
             {
                 message = message + string.Format("\n - {0}", dateOfBirth.LabelText);
             }
