@@ -5,11 +5,11 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build stubs/Server/Server.csproj -v q -nologo >&2
 dotnet build stubs/Launcher/Launcher.csproj -v q -nologo >&2
-dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls http://127.0.0.1:5080 >/dev/null 2>&1 &
+dotnet run --no-build --project stubs/Server -- --urls http://127.0.0.1:5080 >/dev/null 2>&1 &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
-for i in $(seq 50); do
+for i in $(seq 100); do
   (exec 3<>/dev/tcp/127.0.0.1/5080) 2>/dev/null && break
   sleep 0.2
 done
-dotnet stubs/Launcher/bin/Debug/net10.0/Launcher.dll
+dotnet run --no-build --project stubs/Launcher

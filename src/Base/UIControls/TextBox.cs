@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Input;
 using TorvaNia.Base.Services;
 using Xamarin.Forms;
@@ -48,7 +49,7 @@ namespace TorvaNia.Base.UIControls
 
         public static readonly BindableProperty IsDateProperty = BindableProperty.Create(
             nameof(IsDate), typeof(bool), typeof(TextBox), false,
-            propertyChanged: (b, o, n) => { if ((bool)n) ((TextBox)b).Entry.MaxLength = 10; });
+            propertyChanged: (b, o, n) => ((TextBox)b).OnIsDateChanged((bool)n));
 
         public static readonly BindableProperty IsPhoneNumberProperty = BindableProperty.Create(
             nameof(IsPhoneNumber), typeof(bool), typeof(TextBox), false,
@@ -76,7 +77,7 @@ namespace TorvaNia.Base.UIControls
         {
             Label = new Label { VerticalOptions = LayoutOptions.Center, WidthRequest = LabelTextWidth };
             Entry = new Entry { HorizontalOptions = LayoutOptions.FillAndExpand };
-            Entry.TextChanged += (s, e) => Text = e.NewTextValue;
+            Entry.TextChanged += OnEntryTextChanged;
             Icon = new Label { Text = IconGeneral.Barcode, VerticalOptions = LayoutOptions.Center, IsVisible = false };
             var iconTap = new TapGestureRecognizer();
             iconTap.Tapped += (s, e) => IconTapCommand?.Execute(null);
@@ -173,6 +174,45 @@ namespace TorvaNia.Base.UIControls
         {
             get { return (ICommand)GetValue(IconTapCommandProperty); }
             set { SetValue(IconTapCommandProperty, value); }
+        }
+
+        void OnEntryTextChanged(object sender, TextChangedEventArgs e)
+        {
+            // A date is typed as digits on the numeric keyboard; the slashes of mm/dd/yyyy are
+            // put in as they are reached.
+            if (IsDate && e.NewTextValue != null)
+            {
+                var formatted = FormatDate(e.NewTextValue);
+                if (formatted != e.NewTextValue)
+                {
+                    Entry.Text = formatted;
+                    return;
+                }
+            }
+            Text = e.NewTextValue;
+        }
+
+        void OnIsDateChanged(bool isDate)
+        {
+            if (isDate)
+            {
+                Entry.MaxLength = 10;
+                Entry.Text = FormatDate(Entry.Text ?? string.Empty);
+            }
+        }
+
+        static string FormatDate(string text)
+        {
+            var digits = new string(text.Where(char.IsDigit).Take(8).ToArray());
+            if (digits.Length > 4)
+            {
+                return $"{digits.Substring(0, 2)}/{digits.Substring(2, 2)}/{digits.Substring(4)}";
+            }
+            if (digits.Length > 2)
+            {
+                return $"{digits.Substring(0, 2)}/{digits.Substring(2)}";
+            }
+            return digits;
         }
 
         void UpdateLabel()

@@ -22,8 +22,6 @@ namespace DeviceStandIn
         /// <summary>The activity in front, or null when the app has closed.</summary>
         public static Activity Top => stack.LastOrDefault();
 
-        public static IReadOnlyList<Activity> Stack => stack;
-
         /// <summary>Raised each time an activity comes to the front (Plugin.CurrentActivity listens).</summary>
         public static event Action<Activity> Resumed;
 
@@ -84,6 +82,14 @@ namespace DeviceStandIn
                     return view.Tap();
             }
             return false;
+        }
+
+        /// <summary>The classes of the app and its libraries, as the manifest would name them.</summary>
+        internal static IEnumerable<Type> LoadedTypes()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
         }
 
         private static IEnumerable<View> Views(View root)

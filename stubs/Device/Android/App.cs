@@ -351,7 +351,6 @@ namespace Android.OS
         public void PutString(string key, string value) => values[key] = value;
 
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
-        public ICollection<string> KeySet() => values.Keys;
     }
 }
 

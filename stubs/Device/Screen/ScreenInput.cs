@@ -40,7 +40,7 @@ namespace DeviceStandIn
             || (n.Name != null && n.Name.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
 
         /// <summary>
-        /// The node named by target ("A &gt; B" looks for B inside A): exact text first, then
+        /// The node named by target ("A &gt; B" looks for B inside A, else near it): exact text first, then
         /// x:Name, then either ignoring case, then a case-insensitive part of a text or name. Among
         /// equal matches the first in reading order that suits (prefer) wins.
         /// </summary>
@@ -51,7 +51,10 @@ namespace DeviceStandIn
             for (int i = 0; i < parts.Length; i++)
             {
                 bool last = i == parts.Length - 1;
-                var found = FindOne(scope, parts[i], last ? allowed : (n => true), last ? prefer : (n => true));
+                // B is looked for inside A first, then inside what holds A (its list row, say).
+                ScreenNode found = null;
+                for (var within = scope; within != null && found == null; within = i == 0 ? null : within.Parent)
+                    found = FindOne(within, parts[i], last ? allowed : (n => true), last ? prefer : (n => true));
                 if (found == null)
                     return null;
                 scope = found;

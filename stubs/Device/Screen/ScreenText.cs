@@ -148,6 +148,7 @@ namespace DeviceStandIn
                         }
                     }
                     Walk(page, root, names);
+                    NameInputsByHolder(root);
                     foreach (var item in page.ToolbarItems)
                     {
                         var node = root.Add(new ScreenNode { Kind = "Toolbar item", Text = item.Text, Element = item, Item = item });
@@ -206,20 +207,21 @@ namespace DeviceStandIn
         /// <summary>The x:Name fields of app-defined elements: the outermost owner names an element.</summary>
         static void CollectNames(Element e, Dictionary<object, string> names)
         {
+            // The x:Name fields XamlG generates come first, then the fields the code declares.
+            var fields = new List<FieldInfo>();
             for (var t = e.GetType(); t != null && !IsFormsType(t); t = t.BaseType)
+                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly));
+            foreach (var f in fields.OrderBy(f => f.IsDefined(typeof(System.CodeDom.Compiler.GeneratedCodeAttribute)) ? 0 : 1))
             {
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    if (!typeof(Element).IsAssignableFrom(f.FieldType))
-                        continue;
-                    var value = f.GetValue(e);
-                    if (value == null || ReferenceEquals(value, e) || names.ContainsKey(value))
-                        continue;
-                    var name = f.Name;
-                    if (name.StartsWith("<", StringComparison.Ordinal))
-                        name = name.Substring(1, name.IndexOf('>') - 1);
-                    names[value] = name;
-                }
+                if (!typeof(Element).IsAssignableFrom(f.FieldType))
+                    continue;
+                var value = f.GetValue(e);
+                if (value == null || ReferenceEquals(value, e) || names.ContainsKey(value))
+                    continue;
+                var name = f.Name;
+                if (name.StartsWith("<", StringComparison.Ordinal))
+                    name = name.Substring(1, name.IndexOf('>') - 1);
+                names[value] = name;
             }
         }
 
@@ -346,6 +348,36 @@ namespace DeviceStandIn
                 return;
             foreach (var child in Children(e))
                 Walk(child, node, names);
+        }
+
+        static bool IsInputKind(ScreenNode n) =>
+            n.Kind == "Entry" || n.Kind == "Editor" || n.Kind == "SearchBar" || n.Kind == "Picker" || n.Kind == "DatePicker" || n.Kind == "TimePicker";
+
+        /// <summary>
+        /// An input inside a named control of the app that holds only that input (a text box
+        /// control, say) goes by the control's name; a name that only repeats the kind is dropped.
+        /// </summary>
+        static void NameInputsByHolder(ScreenNode root)
+        {
+            foreach (var node in root.Descendants().ToList())
+            {
+                if (node.Name != null && node.Name == node.Kind)
+                    node.Name = null;
+                if (!IsInputKind(node))
+                    continue;
+                for (var holder = node.Parent; holder != null && holder != root; holder = holder.Parent)
+                {
+                    if (holder.Printed || holder.Name == null)
+                        continue;
+                    if (holder.Descendants().Count(IsInputKind) == 1)
+                    {
+                        if (node.Name != null)
+                            node.Texts.Add(node.Name);
+                        node.Name = holder.Name;
+                    }
+                    break;
+                }
+            }
         }
 
         static ScreenNode Describe(Element e, Dictionary<object, string> names)

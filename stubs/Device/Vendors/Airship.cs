@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -36,10 +35,7 @@ namespace UrbanAirship
         {
             if (UAirship.IsFlying)
                 return;
-            var type = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .FirstOrDefault(t => t.IsSubclassOf(typeof(Autopilot)) && !t.IsAbstract);
+            var type = DeviceStandIn.Activities.LoadedTypes().FirstOrDefault(t => t.IsSubclassOf(typeof(Autopilot)) && !t.IsAbstract);
             if (type == null)
                 return;
             var autopilot = (Autopilot)Activator.CreateInstance(type);
@@ -74,7 +70,6 @@ namespace UrbanAirship
 
         public static Context ApplicationContext { get; private set; }
 
-        public AirshipConfigOptions AirshipConfigOptions { get; private set; }
         public PushManager PushManager { get; } = new PushManager();
         public AirshipChannel Channel { get; } = new AirshipChannel();
         public NamedUser NamedUser { get; } = new NamedUser();
@@ -89,7 +84,7 @@ namespace UrbanAirship
         internal static void TakeOff(Context context, AirshipConfigOptions options)
         {
             ApplicationContext = context;
-            shared = new UAirship { AirshipConfigOptions = options };
+            shared = new UAirship();
             shared.Channel.Id = channelId;
             shared.PushManager.PushToken = Firebase.Iid.FirebaseInstanceId.Instance.Token;
         }
@@ -122,25 +117,13 @@ namespace UrbanAirship.Push
         public string Alert => Get("alert");
         public string Title => Get("title");
         public string RichPushMessageId => Get("_uamid");
-
-        public Bundle PushBundle
-        {
-            get
-            {
-                var bundle = new Bundle();
-                foreach (var pair in data)
-                    bundle.PutString(pair.Key, pair.Value);
-                return bundle;
-            }
-        }
     }
 
     public class NotificationInfo : Java.Lang.Object
     {
-        internal NotificationInfo(PushMessage message, int id) { Message = message; NotificationId = id; }
+        internal NotificationInfo(PushMessage message) { Message = message; }
 
         public PushMessage Message { get; }
-        public int NotificationId { get; }
     }
 
     public class PushManager : Java.Lang.Object
@@ -172,7 +155,7 @@ namespace UrbanAirship.Push
             NotificationInfo info = null;
             if (UserNotificationsEnabled && !string.IsNullOrEmpty(message.Alert))
             {
-                info = new NotificationInfo(message, posted.Count + 1);
+                info = new NotificationInfo(message);
                 posted.Add(info);
                 DeviceStandIn.ScreenLink.Show("Notification: " + (message.Title != null ? message.Title + ": " : "") + message.Alert);
                 NotificationListener?.OnNotificationPosted(info);
@@ -229,7 +212,6 @@ namespace UrbanAirship.MessageCenter
         public string MessageId { get; }
         public string Title { get; }
         public string Body { get; }
-        public bool IsRead { get; internal set; }
     }
 
     public class Inbox : Java.Lang.Object
@@ -301,7 +283,6 @@ namespace UrbanAirship.MessageCenter
 
         private void ShowMessage(Message message)
         {
-            message.IsRead = true;
             var page = new Android.Widget.RelativeLayout(this);
             page.AddView(new Android.Widget.TextView(this) { Text = message.Title }, new Android.Views.ViewGroup.LayoutParams(-1, -2));
             page.AddView(new Android.Widget.TextView(this) { Text = message.Body }, new Android.Views.ViewGroup.LayoutParams(-1, -2));

@@ -163,9 +163,7 @@ namespace DeviceStandIn
         /// <summary>The app's services that listen for any of the given intent actions.</summary>
         private static IEnumerable<Firebase.Messaging.FirebaseMessagingService> Services(params string[] actions)
         {
-            return AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+            return Activities.LoadedTypes()
                 .Where(t => t.IsSubclassOf(typeof(Firebase.Messaging.FirebaseMessagingService)) && !t.IsAbstract
                             && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Intersect(actions).Any()))
                 .Select(t => (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(t));

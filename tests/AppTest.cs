@@ -1,0 +1,39 @@
+using System;
+using DeviceStandIn;
+using Microsoft.AspNetCore.Builder;
+using TorvaNia.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorvaNia.Tests
+{
+    /// <summary>
+    /// Each test starts the server replacement afresh from its seed data on 127.0.0.1:5080 (the
+    /// address the app's settings file names), wipes the phone, then starts the app as the
+    /// launcher does and waits for its home page.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        static WebApplication server;
+
+        protected AppTest(bool launch = true)
+        {
+            server?.StopAsync().Wait();
+            server = ServerHost.Start();
+            Phone.Reset();
+            if (!launch)
+                return;
+            Launcher.Start(typeof(TorvaNia.Droid.MainActivity).Assembly);
+            Phone.WaitFor("Refill");
+        }
+
+        protected static ServerState Server => ServerHost.State;
+
+        protected static string Tap(string target) => Phone.Tap(target);
+
+        protected static string Type(string target, string text) => Phone.Type(target, text);
+
+        public void Dispose() => Phone.Reset();
+    }
+}
