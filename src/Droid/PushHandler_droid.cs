@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Android.App;
@@ -16,7 +17,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using Firebase;
+using TorvaNia.Base.Controllers;
+using TorvaNia.Base.i18n;
 using TorvaNia.Base.Services;
+using TorvaNia.Base.Views;
 using TorvaNia.Configs;
 using TorvaNia.RxWebApi;
 using UrbanAirship;
@@ -189,32 +193,71 @@ namespace TorvaNia.Droid
 
         #region Notification sorting
 
+        /// <summary>
+        /// The push's extras become Data. A push that names a process ("process") asks to navigate
+        /// there once confirmed; "fetch" names the data a silent push asks to fetch.
+        /// </summary>
         public Notification ParseNotification<T>(T data)
         {
             var message = data as PushMessage;
-            return new Notification { Title = message?.Title, Message = message?.Alert };
+            var notification = new Notification { Title = message?.Title, Message = message?.Alert };
+            if (message == null)
+                return notification;
+            var extras = message.PushBundle;
+            notification.Data = extras.KeySet().ToDictionary(key => key, key => extras.GetString(key));
+            if (notification.Data.ContainsKey("process"))
+                notification.ConfirmAction = NotificationAction.Navigate;
+            if (notification.Data.TryGetValue("fetch", out var fetch))
+                Enum.TryParse(fetch, out notification.Fetch);
+            return notification;
         }
         #endregion
 
 
         #region Lifecycle Events
         
+        /// <summary>
+        /// Shows the message's alert on the current page; a message that names a process asks
+        /// first and goes there on OK.
+        /// </summary>
         public async Task HandleRemoteNotification(Notification notification)
         {
-            await Task.Run(()=>
+            await ThreadsControl.EnsureUIThreadAsync(async () =>
             {
-                
+                var page = NavController.CurrentPage;
+                if (page == null)
+                    return;
+                if (notification.ConfirmAction == NotificationAction.Navigate)
+                {
+                    if (await page.DisplayAlert(notification.Title, notification.Message, AppResources.Get("Btn_OK"), AppResources.Get("Btn_Cancel")))
+                        DoNotificationAction(notification);
+                }
+                else
+                    await page.DisplayAlert(notification.Title, notification.Message, AppResources.Get("Btn_OK"));
             });
-
         }
 
+        /// <summary>
+        /// Starts the process the message names.
+        /// </summary>
         public void DoNotificationAction(Notification notification)
         {
+            var process = ProcessControllerFactory.GetProcess(notification.Data["process"]);
+            if (process != null)
+                _ = NavController.StartAProcess(process);
         }
 
+        /// <summary>
+        /// A refill status message reloads the prescriptions shown, so they show the new status.
+        /// False when there is nothing to fetch.
+        /// </summary>
         public bool HandleNotificationFetch(Notification notification)
         {
-            return false;
+            if (notification.Fetch != NotificationFetch.RefillStatus || !(NavController.CurrentPage is PatientPrescriptions page))
+                return false;
+            ThreadsControl.EnsureUIThread(async () => await page.ShowActivityIndicator(async () =>
+                NavController.SwitchPage(await AccountController.ShowPrescriptions(page.Patient), false)));
+            return true;
         }
 
         public void OnActivated()

@@ -116,6 +116,16 @@ namespace TorvaNia.RxWebApi
 
                 Analytics.LogException(ex, null);
 
+                // .NET's handler reports these by HttpRequestError, not by a nested WebException.
+                if (ex.HttpRequestError == HttpRequestError.ConnectionError)
+                {
+                    return ApiResponse<T>.ErrorResponse(2, "Network connection issue, please ensure a network is available.");
+                }
+                if (ex.HttpRequestError == HttpRequestError.NameResolutionError)
+                {
+                    return ApiResponse<T>.ErrorResponse(1, "Network address unknown, please ensure a network is available.");
+                }
+
                 // The type must match exactly. A subclass of WebException skips these checks and
                 // ends with ex.Message at the last return.
                 if (ex.InnerException != null && ex.InnerException.GetType() == typeof(WebException))

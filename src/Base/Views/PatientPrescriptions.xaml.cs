@@ -25,7 +25,7 @@ namespace TorvaNia.Base.Views
 			Button2FontLogo = "E"
 		};
 		private PatientPrescriptionsModel Prescriptions;
-		private AccountPatient Patient;
+		internal AccountPatient Patient;
 		private BottomButtonsView RefillButtons;
 		private int AmountRefillSelected;
 		/// <summary>

@@ -1,12 +1,15 @@
 using System;
 using System.Globalization;
+using System.Linq;
+using TorvaNia.Base.Services;
 using TorvaNia.RxWebApi;
 using Xamarin.Forms;
 
 namespace TorvaNia.Base.Views.RefillReviewConverter
 {
     /// <summary>
-    /// The pickup store of the review page: its name, street and "city, state zip" lines.
+    /// The pickup store of the review page: its name, street and "city, state zip" lines (those
+    /// it has).
     /// </summary>
     public class StoreToStringConverter : IValueConverter
     {
@@ -17,7 +20,8 @@ namespace TorvaNia.Base.Views.RefillReviewConverter
             {
                 return string.Empty;
             }
-            return $"{store.nvcStoreName}\n{store.nvcAddress1}\n{store.nvcCity}, {store.nvcState} {store.vcZip}";
+            var lines = new[] { store.nvcStoreName, store.nvcAddress1, SafeConvert.FormatCityStateZip(store.nvcCity, store.nvcState, store.vcZip) };
+            return string.Join("\n", lines.Where(l => !string.IsNullOrWhiteSpace(l)));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -340,7 +340,7 @@ namespace Android.OS
         }
     }
 
-    /// <summary>A map of named values, read back with Get.</summary>
+    /// <summary>A map of named values, read back with Get or GetString; KeySet names them.</summary>
     public class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -351,6 +351,8 @@ namespace Android.OS
         public void PutString(string key, string value) => values[key] = value;
 
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
+        public string GetString(string key) => Get(key) as string;
+        public ICollection<string> KeySet() => values.Keys;
     }
 }
 

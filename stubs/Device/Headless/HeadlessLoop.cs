@@ -25,7 +25,7 @@ namespace DeviceStandIn
         /// While async handlers are still running (awaiting a delay, say), the phone must stay quiet
         /// this long to count as idle, unless it is waiting for the user (WaitingForUser).
         /// </summary>
-        public TimeSpan BusySettle { get; set; } = TimeSpan.FromSeconds(1);
+        public TimeSpan BusySettle { get; set; } = TimeSpan.FromMilliseconds(400);
 
         /// <summary>True while the phone shows something that waits for the user (an open dialog).</summary>
         public Func<bool> WaitingForUser { get; set; } = () => false;

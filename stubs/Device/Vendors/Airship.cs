@@ -2,7 +2,7 @@
 // the process starts, the channel, the named user, the push manager with its push and notification
 // listeners, the Firebase hand-over, and the Message Center with its inbox and screen.
 // An Airship push is a flat JSON object of strings: "alert" (the notification text), "title", and
-// "_uamid" when the push carries a Message Center message.
+// "_uamid" when the push carries a Message Center message; every key is one of the push's extras.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,6 +117,18 @@ namespace UrbanAirship.Push
         public string Alert => Get("alert");
         public string Title => Get("title");
         public string RichPushMessageId => Get("_uamid");
+
+        /// <summary>All the push's extras, each a string.</summary>
+        public Bundle PushBundle
+        {
+            get
+            {
+                var bundle = new Bundle();
+                foreach (var pair in data)
+                    bundle.PutString(pair.Key, pair.Value);
+                return bundle;
+            }
+        }
     }
 
     public class NotificationInfo : Java.Lang.Object
