@@ -1,6 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Label), typeof(CustomLabelRenderer))]
+
 /// <summary>
 /// Overrides nothing, so labels render exactly as LabelRenderer renders them.
 /// </summary>

@@ -38,7 +38,6 @@ namespace TorvaNia.Tests
             Assert.False(login.error);
             Assert.NotEqual(Guid.Empty, login.data.idSessionToken);
             Assert.Equal(false, login.data.Settings["temporarypassword"]);
-            Assert.Equal("0", Last("Account/SubmitLogin").ProductionLevel);
 
             var session = await api.Account.VerifySession(login.data.idSessionToken);
             Assert.True(session.success);

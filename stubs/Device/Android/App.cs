@@ -265,7 +265,8 @@ namespace Android.Content.PM
         public string PackageName { get; internal set; }
     }
 
-    /// <summary>No other app is installed on the stand-in phone.</summary>
+    /// <summary>The other apps installed on the stand-in phone: the package names in the setting
+    /// TORVANIA_INSTALLED_APPS, comma-separated (none when unset).</summary>
     public class PackageManager : Java.Lang.Object
     {
         public class NameNotFoundException : Java.Lang.Exception
@@ -275,7 +276,7 @@ namespace Android.Content.PM
 
         internal static readonly PackageManager Device = new PackageManager();
 
-        private readonly HashSet<string> installed = new HashSet<string>();
+        private static HashSet<string> installed => new HashSet<string>((Environment.GetEnvironmentVariable("TORVANIA_INSTALLED_APPS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
         public Intent GetLaunchIntentForPackage(string packageName)
         {

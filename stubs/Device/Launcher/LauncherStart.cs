@@ -18,6 +18,15 @@ namespace DeviceStandIn
         /// </summary>
         public static Activity Start(Assembly appAssembly)
         {
+            // The app's icon stays on the home screen: "launch" starts the app again once it has closed.
+            Phone.Commands["launch"] = _ =>
+            {
+                if (Activities.Top != null)
+                    return "The app is already open";
+                Phone.AppClosed = false;
+                Activities.Launch(appAssembly);
+                return "Launched the app";
+            };
             Phone.AppClosed = false;
             var activity = Headless.Loop.Send(() => Activities.Launch(appAssembly));
             Phone.WaitIdle();
@@ -55,7 +64,7 @@ namespace DeviceStandIn
 
         /// <summary>
         /// The text screen: prints the screen once idle, then for each command line (tap, type,
-        /// pick, back, push, wait, screen, quit) echoes it, does it and prints the screen again.
+        /// pick, back, push, wait, screen, launch, quit) echoes it, does it and prints the screen again.
         /// Lines the phone shows outside the app (browser opened, dial…) are printed as they
         /// happen, prefixed "* "; errors of the app's code "! "; commands that cannot be done "? ".
         /// The end of the input quits.

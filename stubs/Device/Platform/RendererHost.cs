@@ -46,7 +46,7 @@ namespace DeviceStandIn
             var type = ExportedFor(element.GetType());
             if (type == null)
                 return null;
-            var renderer = Attach(element, (IVisualElementRenderer)Activator.CreateInstance(type, Android.App.Application.Context));
+            var renderer = Attach(element, New(type, Android.App.Application.Context));
             Root.AddView(renderer.View, new Android.Views.ViewGroup.LayoutParams(-1, -1));
             return renderer;
         }
@@ -54,8 +54,16 @@ namespace DeviceStandIn
         internal static IVisualElementRenderer Create(VisualElement element, Context context)
         {
             var type = ExportedFor(element.GetType());
-            var renderer = type == null ? new PlainRenderer(context) : (IVisualElementRenderer)Activator.CreateInstance(type, context);
+            var renderer = type == null ? new PlainRenderer(context) : New(type, context);
             return Attach(element, renderer);
+        }
+
+        /// <summary>A renderer made with its (Context) constructor, else with the obsolete parameterless one.</summary>
+        private static IVisualElementRenderer New(Type type, Context context)
+        {
+            return (IVisualElementRenderer)(type.GetConstructor(new[] { typeof(Context) }) != null
+                ? Activator.CreateInstance(type, context)
+                : Activator.CreateInstance(type));
         }
 
         private static Type ExportedFor(Type elementType)
