@@ -39,16 +39,12 @@ namespace Plugin.Fingerprint.Abstractions
 
         public string Title { get; }
         public string Reason { get; }
-        public string CancelTitle { get; set; }
-        public string FallbackTitle { get; set; }
-        public bool AllowAlternativeAuthentication { get; set; }
     }
 
     public class FingerprintAuthenticationResult
     {
         public bool Authenticated => Status == FingerprintAuthenticationResultStatus.Succeeded;
         public FingerprintAuthenticationResultStatus Status { get; set; }
-        public string ErrorMessage { get; set; }
     }
 
     public interface IFingerprint
@@ -66,11 +62,6 @@ namespace Plugin.Fingerprint
         static readonly SensorFingerprint current = new SensorFingerprint();
 
         public static IFingerprint Current => current;
-
-        /// <summary>The activity that would host the system prompt; the stand-in prompt needs none.</summary>
-        public static void SetCurrentActivityResolver(Func<object> resolver)
-        {
-        }
 
         class SensorFingerprint : IFingerprint
         {

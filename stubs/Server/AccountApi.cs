@@ -222,7 +222,7 @@ namespace TorvaNia.Server
             {
                 login.SmsEnabled = login.SmsConfirmed = false;
                 Text(login.Phone, "You will no longer receive pharmacy text messages.");
-                return new Reply { Data = 0, Message = "Text messages are turned off." };
+                return new Reply { Data = 0, ErrorMessage = "Text messages are turned off." };
             }
             if (phone.Length != 10)
             {
@@ -232,7 +232,7 @@ namespace TorvaNia.Server
             login.SmsEnabled = true;
             login.SmsConfirmed = false;
             Text(phone, "Reply YES to receive pharmacy text messages. Msg & data rates may apply.");
-            return new Reply { Data = 1, Message = "We sent a text message to your phone. Reply YES to confirm." };
+            return new Reply { Data = 1, ErrorMessage = "We sent a text message to your phone. Reply YES to confirm." };
         }
 
         // ---- patients of a login ----

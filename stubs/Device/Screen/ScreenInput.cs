@@ -114,11 +114,17 @@ namespace DeviceStandIn
                     }
                 }
             }
+            // A control printed as one node (an app's check box, say) still holds views: the finger reaches them.
+            if (action == null && node.Element != null)
+                action = ElementsIn(node.Element).Select(e => TapAction(new ScreenNode { Element = e }, out _)).FirstOrDefault(a => a != null);
             if (action == null)
                 throw new ScreenException($"Tapping {Describe(node)} does nothing{(why == null ? "" : ": " + why)}.");
             action();
             return "Tapped " + Describe(node);
         }
+
+        static IEnumerable<Element> ElementsIn(Element e) =>
+            ((IElementController)e).LogicalChildren.Where(c => !(c is VisualElement v) || v.IsVisible).SelectMany(c => new[] { c }.Concat(ElementsIn(c)));
 
         /// <summary>What a tap on the node does, or null (with the reason) when nothing takes it.</summary>
         static Action TapAction(ScreenNode node, out string why)
