@@ -1,7 +1,9 @@
 using System;
 using DeviceStandIn;
 using Microsoft.AspNetCore.Builder;
+using TorvaNia.RxWebApi;
 using TorvaNia.Server;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,11 +19,16 @@ namespace TorvaNia.Tests
     {
         static WebApplication server;
 
+        // The app's statics outlive Phone.Reset and keep the IWebApi of the start that first read
+        // them; on a phone they all hold the one DependencyService gives out, so every start gets it.
+        static readonly IWebApi webApi = new WebApi();
+
         protected AppTest(bool launch = true)
         {
             server?.StopAsync().Wait();
             server = ServerHost.Start();
             Phone.Reset();
+            Phone.Run(() => DependencyService.RegisterSingleton(webApi));
             if (!launch)
                 return;
             Launcher.Start(typeof(TorvaNia.Droid.MainActivity).Assembly);
@@ -29,6 +36,13 @@ namespace TorvaNia.Tests
         }
 
         protected static ServerState Server => ServerHost.State;
+
+        /// <summary>Stops the server, so the app finds no web API (start-up error).</summary>
+        protected static void StopServer()
+        {
+            server?.StopAsync().Wait();
+            server = null;
+        }
 
         protected static string Tap(string target) => Phone.Tap(target);
 

@@ -216,6 +216,7 @@ namespace TorvaNia.Server
             var login = RequireUser(c);
             bool disable = !c.Bool("bEnable");
             string phone = Data.Digits(c.Str("vcPhone"));
+            if (phone.Length == 11 && phone[0] == '1') phone = phone.Substring(1);
             var record = new JObject { ["time"] = DateTime.Now.ToString("s"), ["user"] = login.Username, ["phone"] = phone, ["disable"] = disable };
             SmsLinks.Add(record);
             if (disable)
@@ -248,12 +249,14 @@ namespace TorvaNia.Server
                 ["idPatientToken"] = token.ToString(),
                 ["vcFirstName"] = p["vcFirstName"],
                 ["vcLastName"] = p["vcLastName"],
-                ["primaryPhone"] = p["primaryPhone"],
+                ["primaryPhone"] = Last4(Data.S(p, "primaryPhone")),   // shown as "ending in"
                 ["isMobile"] = p["isMobile"],
                 ["isSMS"] = p["isSMS"],
                 ["iActivated"] = login.Activated.Contains(token),
             };
         }
+
+        static string Last4(string phone) => Data.Digits(phone).Substring(Math.Max(0, Data.Digits(phone).Length - 4));
 
         object GetPatientsForUser(Call c)
         {
@@ -318,7 +321,7 @@ namespace TorvaNia.Server
             patient["_pin"] = NewCode(random, 4);
             string phone = Data.S(patient, "primaryPhone");
             Text(phone, $"Your {Data.S(Company, "nvcName")} PIN is {patient["_pin"]}.");
-            string text = $"A PIN was sent to the phone number ending in {Data.Digits(phone).Substring(Math.Max(0, Data.Digits(phone).Length - 4))}.";
+            string text = $"A PIN was sent to the phone number ending in {Last4(phone)}.";
             return new Reply { Data = text, Message = text };
         }
 

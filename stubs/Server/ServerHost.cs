@@ -223,8 +223,9 @@ namespace TorvaNia.Server
             await ctx.Response.Body.WriteAsync(output, 0, output.Length);
         }
 
-        /// <summary>The ApiResponse envelope; "success" must come first (the GET download sniff).</summary>
+        /// <summary>The ApiResponse envelope; "success" must come first (the GET download sniff). Null
+        /// fields are left out, so an error's missing data reads as the default of its type (0 for an int).</summary>
         static byte[] Envelope(bool ok, object data, int code, string errorMessage, string message) =>
-            Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { success = ok, error = !ok, errorCode = code, errorMessage, message, data }));
+            Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { success = ok, error = !ok, errorCode = code, errorMessage, message, data }, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
     }
 }

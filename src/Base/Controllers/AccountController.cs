@@ -499,7 +499,12 @@ namespace TorvaNia.Base.Controllers
 
         public static async Task<Page> ShowPrescriptionDetail(PatientProfile prescription, AccountPatient patient, PatientSessionTimer timer)
         {
-            return await Task.FromResult<Page>(new PatientPrescriptionDetail(prescription, patient, timer));
+            // Without an image url from the profile, the drug's image is looked up by its NDC.
+            if (Configs.AppConfigs.IsNdcDrugImageEnabled && string.IsNullOrEmpty(prescription.imageUrl))
+            {
+                prescription.imageUrl = (await WebApi.Patient.GetMediSpanDrugDetails(new NDCInfo { ndc = prescription.ndc })).data?.imageUrl;
+            }
+            return new PatientPrescriptionDetail(prescription, patient, timer);
         }
 
         public static async Task<Page> ShowDrugImageReview(PatientProfile prescription, PatientSessionTimer timer)
@@ -523,7 +528,7 @@ namespace TorvaNia.Base.Controllers
                 nvcLastName = patient.vcLastName,
                 idPatientToken = patient.idPatientToken
             };
-            data.SelectedStore = new CompanyStore
+            data.SelectedStore = (await WebApi.Store.GetStoreByID(new StoreInfo { iStoreID = first.iStoreID })).data ?? new CompanyStore
             {
                 iStoreID = first.iStoreID,
                 vcPharmacyPhone = first.vcPharmacyPhone,

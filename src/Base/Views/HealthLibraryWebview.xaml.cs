@@ -1,5 +1,6 @@
 using TorvaNia.Base.Controllers;
 using TorvaNia.Base.Services;
+using TorvaNia.Base.UIControls;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -16,7 +17,7 @@ namespace TorvaNia.Base.Views
 
 			// The web view is sized explicitly from the screen minus the title bar so it fills the
 			// space under the app's title bar inside the stack layout.
-			WebView webView = new WebView
+			WebView webView = new CustomWebView
 			{
 				Source = "http://m.medlineplus.gov",
 				HeightRequest = Screen.Height - Screen.TitleBarHeight,

@@ -68,9 +68,14 @@ namespace TorvaNia.RxWebApi
 
     public class NDCInfo
     {
+        public string ndc { get; set; }
     }
 
     public class NDCInfoResults
     {
+        public string ndc { get; set; }
+        public string drugName { get; set; }
+        public string description { get; set; }
+        public string imageUrl { get; set; }
     }
 }

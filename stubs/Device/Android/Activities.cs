@@ -47,6 +47,9 @@ namespace DeviceStandIn
             if (!processStarted)
             {
                 processStarted = true;
+                // The Android runtime starts the process in the device's locale (formats, currency).
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture =
+                    new System.Globalization.CultureInfo(Java.Util.Locale.Default.ToString().Replace("_", "-"));
                 UrbanAirship.Autopilot.AutomaticTakeOff(Application.Context);
                 Fcm.HandOutToken();
             }

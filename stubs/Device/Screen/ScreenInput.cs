@@ -44,7 +44,7 @@ namespace DeviceStandIn
         /// x:Name, then either ignoring case, then a case-insensitive part of a text or name. Among
         /// equal matches the first in reading order that suits (prefer) wins.
         /// </summary>
-        internal static ScreenNode Find(ScreenNode root, string target, Func<ScreenNode, bool> allowed, Func<ScreenNode, bool> prefer)
+        internal static ScreenNode Find(ScreenNode root, string target, Func<ScreenNode, bool> allowed, Func<ScreenNode, bool> prefer, Func<ScreenNode, bool> preferFirst = null)
         {
             var parts = target.Split(new[] { " > " }, StringSplitOptions.None).Select(p => p.Trim()).ToArray();
             var scope = root;
@@ -54,7 +54,7 @@ namespace DeviceStandIn
                 // B is looked for inside A first, then inside what holds A (its list row, say).
                 ScreenNode found = null;
                 for (var within = scope; within != null && found == null; within = i == 0 ? null : within.Parent)
-                    found = FindOne(within, parts[i], last ? allowed : (n => true), last ? prefer : (n => true));
+                    found = FindOne(within, parts[i], last ? allowed : (n => true), last ? prefer : (n => true), last ? preferFirst : null);
                 if (found == null)
                     return null;
                 scope = found;
@@ -62,7 +62,7 @@ namespace DeviceStandIn
             return scope;
         }
 
-        static ScreenNode FindOne(ScreenNode scope, string target, Func<ScreenNode, bool> allowed, Func<ScreenNode, bool> prefer)
+        static ScreenNode FindOne(ScreenNode scope, string target, Func<ScreenNode, bool> allowed, Func<ScreenNode, bool> prefer, Func<ScreenNode, bool> preferFirst = null)
         {
             var all = scope.Descendants().Where(allowed).ToList();
             var tiers = new Func<ScreenNode, bool>[]
@@ -77,7 +77,7 @@ namespace DeviceStandIn
             {
                 var matches = all.Where(tier).ToList();
                 if (matches.Count > 0)
-                    return matches.FirstOrDefault(prefer) ?? matches[0];
+                    return (preferFirst == null ? null : matches.FirstOrDefault(preferFirst)) ?? matches.FirstOrDefault(prefer) ?? matches[0];
             }
             return null;
         }
@@ -93,14 +93,15 @@ namespace DeviceStandIn
             Func<ScreenNode, bool> allowed = dialog != null
                 ? (n => n.Item is DialogButton b && b.Dialog == dialog)
                 : (Func<ScreenNode, bool>)(n => !(n.Item is DialogButton));
-            var node = Find(root, target, allowed, n => TapAction(n, out _) != null);
+            // What takes the tap itself (or holds the one view that does) wins over what passes it up.
+            var node = Find(root, target, allowed, n => TouchAction(n, out _) != null, n => TapsItself(n) && TouchAction(n, out _) != null);
             if (node == null)
             {
                 if (dialog != null)
                     throw new ScreenException($"A dialog is open; tap one of its buttons: {string.Join(", ", dialog.Buttons)}");
                 throw new ScreenException($"Nothing called \"{target}\" is on the screen.");
             }
-            var action = TapAction(node, out var why);
+            var action = TouchAction(node, out var why);
             if (action == null)
             {
                 // Nothing takes the tap where the node is: try what it holds, as a finger on its middle would.
@@ -121,6 +122,45 @@ namespace DeviceStandIn
                 throw new ScreenException($"Tapping {Describe(node)} does nothing{(why == null ? "" : ": " + why)}.");
             action();
             return "Tapped " + Describe(node);
+        }
+
+        /// <summary>
+        /// A view without a tap handler of its own that holds exactly one view that takes taps (an
+        /// app's check box, a menu item) passes a finger on its middle to that view, not to its parents.
+        /// </summary>
+        static Action TouchAction(ScreenNode node, out string why)
+        {
+            var inner = node.Item == null ? InnerTarget(node.Element) : null;
+            return TapAction(inner == null ? node : new ScreenNode { Element = inner }, out why);
+        }
+
+        static bool TapsItself(ScreenNode n) =>
+            n.Item != null || n.Element is Cell || (n.Element != null && (TakesTap(n.Element) || InnerTarget(n.Element) != null));
+
+        static bool TakesTap(Element e) =>
+            e is Button || e is ImageButton || e is Switch || e is Xamarin.Forms.CheckBox || e is RadioButton || e is InputView
+            || (e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer));
+
+        static Element InnerTarget(Element e)
+        {
+            if (!(e is View) || TakesTap(e))
+                return null;
+            var found = new List<Element>();
+            Tappables(e, found);
+            return found.Count == 1 ? found[0] : null;
+        }
+
+        static void Tappables(Element e, List<Element> found)
+        {
+            foreach (var c in ((IElementController)e).LogicalChildren)
+            {
+                if (found.Count > 1 || (c is VisualElement v && !v.IsVisible))
+                    continue;
+                if (TakesTap(c))
+                    found.Add(c);
+                else
+                    Tappables(c, found);
+            }
         }
 
         static IEnumerable<Element> ElementsIn(Element e) =>
@@ -288,48 +328,50 @@ namespace DeviceStandIn
         /// name), and the rest as the value. Names are matched as for taps, also by the label just
         /// before the input and by anything named that holds one input.
         /// </summary>
-        static (ScreenNode node, string rest) SplitTarget(ScreenNode root, string words, Func<ScreenNode, bool> isTarget)
+        static (ScreenNode node, string rest) SplitTarget(ScreenNode root, string words, Func<ScreenNode, bool> isTarget, Func<ScreenNode, bool> prefer = null)
         {
             words = words.Trim();
             if (words.StartsWith("\"", StringComparison.Ordinal))
             {
                 int close = words.IndexOf('"', 1);
                 if (close > 0)
-                    return (FindTarget(root, words.Substring(1, close - 1), isTarget), words.Substring(close + 1).TrimStart());
+                    return (FindTarget(root, words.Substring(1, close - 1), isTarget, prefer), words.Substring(close + 1).TrimStart());
             }
             var parts = words.Split(' ');
             for (int k = parts.Length; k >= 1; k--)
             {
                 var name = string.Join(" ", parts.Take(k));
-                var node = FindTarget(root, name, isTarget);
+                var node = FindTarget(root, name, isTarget, prefer);
                 if (node != null)
                     return (node, string.Join(" ", parts.Skip(k)));
             }
             return (null, words);
         }
 
-        static ScreenNode FindTarget(ScreenNode root, string name, Func<ScreenNode, bool> isTarget)
+        static ScreenNode FindTarget(ScreenNode root, string name, Func<ScreenNode, bool> isTarget, Func<ScreenNode, bool> prefer)
         {
-            var direct = Find(root, name, isTarget, n => true);
+            prefer = prefer ?? (n => true);
+            var direct = Find(root, name, isTarget, prefer);
             if (direct != null && ExactlyNamed(direct, name))
                 return direct;
             // A label or a named holder (e.g. a text box control) just before or around the input.
             var all = root.Descendants().ToList();
+            var found = new List<ScreenNode>();
             foreach (var n in all)
             {
                 if (!(string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase) || (n.Kind == "Label" && string.Equals(n.Text?.Trim().TrimEnd(':', '*').Trim(), name, StringComparison.OrdinalIgnoreCase))))
                     continue;
                 var inside = n.Descendants().FirstOrDefault(isTarget);
                 if (inside != null)
-                    return inside;
-                if (n.Kind == "Label")
+                    found.Add(inside);
+                else if (n.Kind == "Label")
                 {
                     var after = all.Skip(all.IndexOf(n) + 1).FirstOrDefault(x => isTarget(x) || x.Kind == "Label" || x.Kind == "Button");
                     if (after != null && isTarget(after))
-                        return after;
+                        found.Add(after);
                 }
             }
-            return direct;
+            return found.FirstOrDefault(prefer) ?? found.FirstOrDefault() ?? direct;
         }
 
         static bool ExactlyNamed(ScreenNode n, string name) =>
@@ -350,7 +392,8 @@ namespace DeviceStandIn
                 return $"Typed \"{text}\" into the prompt";
             }
             var root = ScreenText.Build();
-            var (node, rest) = SplitTarget(root, words, IsInput);
+            // Of inputs that match equally, an empty one is taken first.
+            var (node, rest) = SplitTarget(root, words, IsInput, n => string.IsNullOrEmpty(((InputView)n.Element).Text));
             if (node == null)
                 throw new ScreenException($"No entry called \"{words}\" is on the screen.");
             var input = (InputView)node.Element;

@@ -218,6 +218,9 @@ namespace DeviceStandIn
                 var value = f.GetValue(e);
                 if (value == null || ReferenceEquals(value, e) || names.ContainsKey(value))
                     continue;
+                // A field the code declares (LastDupTextBox, say) does not rename an element that has a StyleId/x:Name.
+                if (!f.IsDefined(typeof(System.CodeDom.Compiler.GeneratedCodeAttribute)) && !string.IsNullOrEmpty(((Element)value).StyleId) && ((Element)value).StyleId != "this")
+                    continue;
                 var name = f.Name;
                 if (name.StartsWith("<", StringComparison.Ordinal))
                     name = name.Substring(1, name.IndexOf('>') - 1);
@@ -238,9 +241,10 @@ namespace DeviceStandIn
             int from = 0;
             if (e is AbsoluteLayout)
             {
-                // A later child filling the whole layout covers the ones before it.
+                // A later child filling the whole layout covers the ones before it, unless it is a
+                // plain layout without a background of its own (what it holds floats over them).
                 for (int i = children.Count - 1; i > 0; i--)
-                    if (children[i] is View v && Shown(v) && !v.InputTransparent
+                    if (children[i] is View v && Shown(v) && !v.InputTransparent && !(v is Layout<View> && v.BackgroundColor.A <= 0)
                         && AbsoluteLayout.GetLayoutFlags(v) == AbsoluteLayoutFlags.All
                         && AbsoluteLayout.GetLayoutBounds(v) == new Rectangle(0, 0, 1, 1))
                     {
@@ -302,6 +306,8 @@ namespace DeviceStandIn
                 node.Texts.Add(spoken);
                 if (node.Text == null && node.Printed)
                     node.Text = $"\"{spoken}\"";
+                else if (node.Kind == "CheckBox" && node.Printed)
+                    node.Text += $" \"{spoken}\"";
             }
             var help = e.GetValue(AutomationProperties.HelpTextProperty) as string;
             if (!string.IsNullOrEmpty(help))
