@@ -12,6 +12,7 @@ namespace TorvaNia.Tests
     {
         static string LogIn()
         {
+            Phone.WaitFor("My Account");
             Tap("My Account");
             Type("Username", "jdoe");
             Type("Password", "Refill2024");
@@ -119,6 +120,7 @@ namespace TorvaNia.Tests
             Tap("Continue");
             Tap("TorvaNia Pharmacy Stevens Point");
             Tap("Choose Store");
+            Tap("No");                                             // not saved as my store
             Phone.WaitFor("== AddPatient ==");
             Tap("Add Patient > Add Patient");
             var list = Phone.WaitFor("== PatientList ==");
@@ -205,7 +207,6 @@ namespace TorvaNia.Tests
         {
             Phone.Run(() => AppConfigs.PatientProfileLimit = TimeSpan.FromSeconds(1));
             OpenJane();
-            Tap("Atorvastatin");
             Phone.WaitFor("Your session has timed out. Please log in again.");
             Tap("OK");
             Phone.WaitFor("== HomePageC ==");
