@@ -108,7 +108,8 @@ namespace TorvaNia.Tests
             else
                 Tap("Use Current Location");
             Assert.Contains(alert, Phone.Screen);
-            Assert.Equal(zip == "" || zip == "5446", !Server.Requests.Any(r => r.Path.Contains("Store/GetStores")));
+            if (zip != null)   // the zip is checked on the phone first
+                Assert.Equal(zip == "90210", Server.Requests.Any(r => r.Path.EndsWith("Store/GetStoresByZip")));
             Tap("OK");
             Assert.Equal("StoreSearch", PageName);
         });

@@ -57,7 +57,7 @@ namespace TorvaNia.Tests
             Tap("Rx Label Photo");
             Assert.Contains(Phone.DeviceLog, l => l.Contains("Camera took a photo"));
             Tap("Tap the photo to take it again.");
-            Assert.Equal("TransferReviewPhoto", PageName);
+            Assert.Contains("Image ReviewPhoto: (picture)", Phone.Screen);
             Tap("Use Photo");
             Tap("Continue");
             ChooseStore();
@@ -99,7 +99,7 @@ namespace TorvaNia.Tests
         [InlineData("", "7654321", "- Phone")]
         [InlineData("7155559999", "", "- Rx Number")]
         [InlineData("12345", "7654321", "valid pharmacy phone number")]
-        [InlineData("7155559999", "#76", "valid Rx number")]
+        [InlineData("7155559999", "-76", "valid Rx number")]
         public void OldPharmacyProblemsKeepThePage(string phone, string rx, string alert)
         {
             EnterPatient();

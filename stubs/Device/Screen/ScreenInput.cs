@@ -121,7 +121,7 @@ namespace DeviceStandIn
             if (action == null)
                 throw new ScreenException($"Tapping {Describe(node)} does nothing{(why == null ? "" : ": " + why)}.");
             action();
-            return "Tapped " + Describe(node);
+            return "Tapped " + Describe(node) + (node.Text == null && node.Texts.Count > 0 ? $" \"{node.Texts[0]}\"" : "");
         }
 
         /// <summary>
