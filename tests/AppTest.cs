@@ -25,7 +25,7 @@ namespace TorvaNia.Tests
 
         protected AppTest(bool launch = true)
         {
-            server?.StopAsync().Wait();
+            server?.DisposeAsync().AsTask().Wait();
             server = ServerHost.Start();
             Phone.Reset();
             Phone.Run(() => DependencyService.RegisterSingleton(webApi));
@@ -40,7 +40,7 @@ namespace TorvaNia.Tests
         /// <summary>Stops the server, so the app finds no web API (start-up error).</summary>
         protected static void StopServer()
         {
-            server?.StopAsync().Wait();
+            server?.DisposeAsync().AsTask().Wait();
             server = null;
         }
 

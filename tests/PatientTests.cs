@@ -12,7 +12,6 @@ namespace TorvaNia.Tests
     {
         static string LogIn()
         {
-            Phone.WaitFor("My Account");
             Tap("My Account");
             Type("Username", "jdoe");
             Type("Password", "Refill2024");
@@ -42,7 +41,8 @@ namespace TorvaNia.Tests
             var list = LogIn();
             Assert.Contains("Jane Doe", list);
             Assert.Contains("Label: Validate", list);               // John Doe is not activated yet
-            var screen = OpenJane();
+            Tap("Jane Doe");
+            var screen = Phone.WaitFor("== PatientPrescriptions ==");
             Assert.Equal("Ready for Pickup", GroupOf(screen, "1000101"));
             Assert.Equal("In Progress", GroupOf(screen, "1000102"));
             Assert.Equal("Ready to Refill", GroupOf(screen, "1000104"));
@@ -121,7 +121,7 @@ namespace TorvaNia.Tests
             Tap("TorvaNia Pharmacy Stevens Point");
             Tap("Choose Store");
             Tap("No");                                             // not saved as my store
-            Phone.WaitFor("== AddPatient ==");
+            Assert.Contains("Entry DOB: \"02/15/1990\"", Phone.WaitFor("== AddPatient =="));
             Tap("Add Patient > Add Patient");
             var list = Phone.WaitFor("== PatientList ==");
             Assert.Contains("Maria Garcia", list);

@@ -37,11 +37,11 @@ namespace TorvaNia.Tests
 
         static TorvaNia.Server.Login Jdoe => Server.Logins.Single(l => l.Username == "jdoe");
 
-        static string SetUpSms(string phone)
+        static void SetUpSms(string phone)
         {
             Tap("ReceiveSMS");
             Type("SMSPhoneTextBox", phone);
-            return Tap("Continue");
+            Tap("Continue");
         }
 
         [Fact]

@@ -120,9 +120,8 @@ namespace TorvaNia.Tests
             Tap("Store Locator");
             Tap("Use Current Location");
             Tap("Show Filters");
-            var panel = Phone.Screen;
-            Assert.Contains("Pharmacy", panel);
-            Assert.Contains("Immunizations", panel);
+            Assert.Equal(new[] { "Pharmacy", "Drive-Thru", "Immunizations" },
+                Regex.Matches(Phone.Screen, @"CheckBox: \[ \] ""([^""]+)""").Select(m => m.Groups[1].Value));
             Tap("Drive-Thru");
             var drive = new[] { "TorvaNia Pharmacy Stevens Point", "TorvaNia Pharmacy Marshfield" };
             Assert.Equal(drive, Listed(Phone.Screen));
@@ -156,6 +155,14 @@ namespace TorvaNia.Tests
                     Type("rxNumber", "7654321");
                     Tap("Continue");
                     break;
+                case "Patient":
+                    Tap("My Account");
+                    Type("Username", "jdoe");
+                    Type("Password", "Refill2024");
+                    Tap("Log In");
+                    Tap("Add Patient");
+                    Tap("No pharmacy chosen");
+                    break;
                 case "Account":
                     Tap("My Account");
                     Tap("Create Account");
@@ -173,6 +180,7 @@ namespace TorvaNia.Tests
         [InlineData("Refill", "RefillRxNumbers", "Continue", "HomePageC")]
         [InlineData("Transfer", "TransferOldPharmacyInfo", "Continue", "HomePageC")]
         [InlineData("Account", "CreateAccount", "No pharmacy chosen", "CreateAccount")]
+        [InlineData("Patient", "AddPatient", "No pharmacy chosen", "AddPatient")]
         public void BackAndCancelReturnWhereTheFlowSays(string flow, string back, string reopen, string cancel)
         {
             OpenSearchFrom(flow);

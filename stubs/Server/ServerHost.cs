@@ -131,7 +131,7 @@ namespace TorvaNia.Server
                 throw new ArgumentException("The server binds to 127.0.0.1 only: " + url);
             }
             var state = ServerState.Load(seedFile ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
-            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory, Args = new string[0] });
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory, Args = new[] { "--hostBuilder:reloadConfigOnChange=false" } }); // no config file watcher (inotify) per start
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
             var app = builder.Build();

@@ -203,6 +203,9 @@ namespace TorvaNia.Base.UIControls
 
         static string FormatDate(string text)
         {
+            // A whole date from the binding (a DateTime in the device's format) shows as mm/dd/yyyy.
+            if (text.Length > 10 && System.DateTime.TryParse(text, out var date))
+                return Validator.Instance.Date.Format(date);
             var digits = new string(text.Where(char.IsDigit).Take(8).ToArray());
             if (digits.Length > 4)
             {

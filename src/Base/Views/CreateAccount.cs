@@ -76,7 +76,7 @@ namespace TorvaNia.Base.Views {
             personalForm.Children.Add(lastName);
 
             var dob = new UIControls.TextBox();
-            dob.SetBinding(UIControls.TextBox.TextProperty, new Binding("Data.Dob", BindingMode.TwoWay, stringFormat: "{0:MM/dd/yyyy}"));
+            dob.SetBinding(UIControls.TextBox.TextProperty, new Binding("Data.Dob", BindingMode.TwoWay));
             dob.SetValue(UIControls.TextBox.IsDateProperty, true);
             dob.SetValue(UIControls.TextBox.KeyboardTypeProperty, Keyboard.Numeric);
             dob.SetValue(UIControls.TextBox.PlaceHolderProperty, "mm/dd/yyyy");
