@@ -29,6 +29,8 @@ namespace TorvaNia.Tests
             server = ServerHost.Start();
             Phone.Reset();
             Phone.Run(() => DependencyService.RegisterSingleton(webApi));
+            // A new process starts with nobody logged in.
+            TorvaNia.Base.Controllers.AccountController.ClearUser(false);
             if (!launch)
                 return;
             Launcher.Start(typeof(TorvaNia.Droid.MainActivity).Assembly);

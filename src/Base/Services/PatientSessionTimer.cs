@@ -1,5 +1,5 @@
 using System;
-using System.Threading;
+using Xamarin.Forms;
 
 namespace TorvaNia.Base.Services
 {
@@ -11,8 +11,8 @@ namespace TorvaNia.Base.Services
     public class PatientSessionTimer
     {
         readonly object _lock = new object();
-        Timer _timer;
         TimeSpan _limit;
+        int _generation;
 
         public event EventHandler Timeout;
 
@@ -20,36 +20,30 @@ namespace TorvaNia.Base.Services
 
         public void Initialize(TimeSpan limit)
         {
-            lock (_lock)
-            {
-                _limit = limit;
-                _timer = new Timer(OnElapsed, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-                IsInitialized = true;
-            }
+            _limit = limit;
+            IsInitialized = true;
         }
 
         /// <summary>
-        /// Starts the limit again from now.
+        /// Starts the limit again from now; a limit started before is dropped.
         /// </summary>
         public void ResetTimer()
         {
+            int generation;
             lock (_lock)
+                generation = ++_generation;
+            Device.StartTimer(_limit, () =>
             {
-                _timer?.Change(_limit, System.Threading.Timeout.InfiniteTimeSpan);
-            }
+                if (generation == _generation)
+                    Timeout?.Invoke(this, EventArgs.Empty);
+                return false;
+            });
         }
 
         public void StopTimer()
         {
             lock (_lock)
-            {
-                _timer?.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-            }
-        }
-
-        void OnElapsed(object state)
-        {
-            ThreadsControl.EnsureUIThread(() => Timeout?.Invoke(this, EventArgs.Empty));
+                ++_generation;
         }
     }
 }
