@@ -48,7 +48,7 @@ namespace TorvaNia.Tests
             Assert.Equal("Ready to Refill", GroupOf(screen, "1000104"));
             Assert.Equal("Filled", GroupOf(screen, "1000105"));
             Tap("History");
-            Assert.Contains("Lisinopril", Phone.Screen);
+            Assert.Contains("11/1/2025", Phone.Screen);              // Lisinopril's last fill
         }
 
         [Theory]
