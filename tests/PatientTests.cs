@@ -187,7 +187,7 @@ namespace TorvaNia.Tests
             Assert.Contains("Rx Image", review);
             Assert.Contains("Image DrugImage: http://127.0.0.1:5080/production/Company/" + image, review);
             Phone.Back();
-            Phone.WaitFor("== PatientPrescriptionDetail ==");
+            Phone.WaitFor("== PatientPrescriptions ==");
         }
 
         [Fact]

@@ -270,7 +270,7 @@ namespace TorvaNia.Base.Views
             };
             TapGestureRecognizer tgr = new TapGestureRecognizer();
             // Tapping the image opens the review page, which is given the same session timer.
-            tgr.Tapped += async (s, e) => NavController.SwitchPage(await AccountController.ShowDrugImageReview(prescription, PatientSessionTimer), true, 0);
+            tgr.Tapped += async (s, e) => NavController.SwitchPage(await AccountController.ShowDrugImageReview(prescription, PatientSessionTimer), true);
             image.GestureRecognizers.Add(tgr);
             imageLayout.Children.Add(image);
             imageLayout.Children.Add(label);
