@@ -331,7 +331,7 @@ public class Pages
     /// <returns>Account</returns>
     public Page SettingsDevPicker()
     {
-        return new SettingsDevAlert();
+        return new SettingsDevPicker();
     }
     /// <summary>
     /// The account page

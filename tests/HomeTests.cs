@@ -7,6 +7,7 @@ using TorvaNia.Base.Controllers;
 using TorvaNia.Base.Services;
 using TorvaNia.Configs;
 using TorvaNia.RxWebApi;
+using Xamarin.Forms;
 using Xunit;
 
 namespace TorvaNia.Tests
@@ -49,6 +50,25 @@ namespace TorvaNia.Tests
             Assert.Equal("HomePage" + style, PageName);
             if (style == "A") // customMenuAOrderUpdate puts Weekly Ad before Grocery
                 Assert.True(screen.IndexOf("\"Weekly Ad\"") < screen.IndexOf("\"Grocery\""));
+        }
+
+        [Theory]
+        [InlineData("A")]
+        [InlineData("B")]
+        [InlineData("C")]
+        public void BannerOpensItsLinkAndIgnoresOneThatIsNoAddress(string style)
+        {
+            Meta("mobileHomeStyle", style);
+            Server.Pages[1]["vcLinkURL"] = "www.torvania.example/medsync";
+            const string flu = "http://127.0.0.1:5080/production/Company/GetImage?name=banner-flu.png";
+            const string medSync = "http://127.0.0.1:5080/production/Company/GetImage?name=banner-medsync.png";
+            Launch(flu);
+            Tap(flu);
+            Assert.Contains("Opened https://www.torvania.example/flu in the browser", Phone.DeviceLog);
+            var page = Phone.Page;
+            Phone.Run(() => page.FindByName<CarouselView>("BannerImageView").Position = 1);   // swiped on
+            Tap(medSync);
+            Assert.Single(Phone.DeviceLog, l => l.StartsWith("Opened"));
         }
 
         [Fact]
@@ -153,11 +173,8 @@ namespace TorvaNia.Tests
             Assert.Equal(new[] { "Settings", "Logout" }, ProcessControllerFactory.GetSideMenuProcesses().Select(p => p.Title));
         }
 
-        [Theory]
-        [InlineData("Yes, Rate It", "Opened the store review page", 0)]
-        [InlineData("No, Send Feedback", "Mail to ratings@torvania.example", 5)]
-        [InlineData("Remind Me Later", null, 5)]
-        public void RatingPromptComesAfterTheCountedEvents(string answer, string deviceShows, int eventsLeft)
+        /// <summary>Counts two events, then comes home again: the rating prompt shows.</summary>
+        static void OpenRatingPrompt()
         {
             Launch();
             Phone.Run(() => RateApp.ManageRating());
@@ -166,11 +183,36 @@ namespace TorvaNia.Tests
             Tap("Refill");
             Tap("back button");
             Phone.WaitFor("Rate Our App!");
+        }
+
+        [Theory]
+        [InlineData("Yes, Rate It", "Opened the store review page", 0)]
+        [InlineData("No, Send Feedback", "Mail to ratings@torvania.example", 5)]
+        [InlineData("Remind Me Later", null, 5)]
+        public void RatingPromptComesAfterTheCountedEvents(string answer, string deviceShows, int eventsLeft)
+        {
+            OpenRatingPrompt();
             Tap(answer);
             if (deviceShows != null)
                 Assert.Contains(Phone.DeviceLog, l => l.StartsWith(deviceShows));
             Assert.Equal(eventsLeft, Phone.Run(() => MiscUtils.GetAppIntProperty("EventsUntilRatingPrompt")));
             Assert.False(Phone.Run(() => RateApp.NeedToShowRatingPrompt()));
+        }
+
+        [Fact]
+        public void DeclinedRatingOnAPhoneWithoutMailCallsSupportInstead()
+        {
+            Environment.SetEnvironmentVariable("TORVANIA_NO_MAIL", "1");
+            try
+            {
+                OpenRatingPrompt();
+                Tap("No, Send Feedback");
+                Assert.Equal(new[] { "Opened tel:8005550199 in the browser" }, Phone.DeviceLog);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TORVANIA_NO_MAIL", null);
+            }
         }
     }
 }

@@ -142,7 +142,6 @@ namespace TorvaNia.Tests
             Phone.Run(() => handler.AddOrUpdateToken("Test", "a"));
             Phone.Run(() => handler.AddOrUpdateToken("Test", "b"));
             Assert.Equal("b", handler.PushTokens.Single(t => t.vcPlatform == "Test").vcToken);
-            Phone.Run(() => handler.SaveTokens());
             var next = new PushHandler_droid();
             Phone.Run(() => next.AddOrUpdateToken("Test", "x", false));
             Phone.Run(() => next.RestoreTokens());

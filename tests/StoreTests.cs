@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DeviceStandIn;
+using Newtonsoft.Json.Linq;
 using TorvaNia.Base.Controllers;
 using Xunit;
 
@@ -131,6 +132,22 @@ namespace TorvaNia.Tests
             Tap("Map");
             Assert.Equal(drive, Pins(Phone.Screen));
         });
+
+        [Fact]
+        public void StoreWithoutAPositionIsListedButLeftOffTheMap()
+        {
+            var unplaced = (JObject)Server.Stores[0].DeepClone();
+            unplaced["iStoreID"] = 199;
+            unplaced["nvcStoreName"] = "TorvaNia Pharmacy Marshfield East";
+            unplaced["fLatitude"] = null;
+            unplaced["fLongitude"] = null;
+            Server.Stores.Add(unplaced);
+            Server.Zips.Remove("54449");   // a zip without a known position: its stores come as they are
+            Tap("Store Locator");
+            Assert.Equal(new[] { "TorvaNia Pharmacy Marshfield", "TorvaNia Pharmacy Marshfield East" }, Listed(SearchZip("54449")));
+            Tap("Map");
+            Assert.Equal(new[] { "TorvaNia Pharmacy Marshfield" }, Pins(Phone.Screen));
+        }
 
         /// <summary>Opens the store search from the flow that picks a store.</summary>
         static void OpenSearchFrom(string flow)

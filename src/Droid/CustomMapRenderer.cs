@@ -31,6 +31,9 @@ namespace TorvaNia.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Maps.Map> e)
         {
             base.OnElementChanged(e);
+            // With no new element the map is being torn down, and IsMinimap keeps its value.
+            if (e.NewElement == null)
+                return;
             // IsMinimap is captured here because OnMapReady runs later, once the native map has
             // loaded, and reads it.
             var formsmap = (CustomMap) e.NewElement;

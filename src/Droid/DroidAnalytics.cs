@@ -162,8 +162,9 @@ namespace TorvaNia.Droid
         {         
             // The full exception text goes both to the console and into the "Callstack" parameter.
             Console.WriteLine($"{e.ToString()}");
+            // As in LogError, a location is added to the event name, e.g. "AppException_Login".
             if (!String.IsNullOrEmpty(location))
-                TrackEvent("AppException", new Dictionary<string, object>
+                TrackEvent("AppException_"+location, new Dictionary<string, object>
                 {
                     {"Message", e.Message},
                     {"Callstack", e.ToString()}

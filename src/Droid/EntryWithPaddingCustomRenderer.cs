@@ -34,7 +34,8 @@ namespace TorvaNia.Droid
         {
             base.OnElementChanged(e);
 
-            if (Control != null)
+            // With no new element the renderer is being detached, and there is nothing to pad.
+            if (Control != null && e.NewElement != null)
             {
                 //Android hint is text that automatically disappears when typing, therefore it is considered a placeholder
                if(string.IsNullOrEmpty(e.NewElement.Placeholder))

@@ -63,10 +63,10 @@ namespace TorvaNia.Droid
         #region Public methods
 
         // Keeping tokens in local storage since we don't know when app will restore or first service will give us a value and will be too late
-        public async void RestoreTokens()
+        public async Task RestoreTokens()
         {
-            // Returns when nothing was stored. Being async void, callers carry on before the
-            // stored tokens are merged.
+            // Returns when nothing was stored. Callers await it before adding newer tokens, which
+            // the stored ones would otherwise overwrite.
             var json = await Xamarin.Essentials.SecureStorage.GetAsync("PushTokens");
             if (json == null)
                 return;
@@ -89,11 +89,11 @@ namespace TorvaNia.Droid
             Console.WriteLine($"Updating Push Token: {platform} => {token}");
             foreach (var pt in PushTokens)
             {
-                // Updating a known platform returns here, before the auto-save, so only a newly
-                // added platform triggers a save.
+                // Updating a known platform saves as adding a new one does.
                 if (pt.vcPlatform == platform)
                 {
                     pt.vcToken = token;
+                    if(autoSave) SaveTokens();
                     return;
                 }
             }
@@ -155,12 +155,13 @@ namespace TorvaNia.Droid
             }                
         }
 
-        public void InitNotifications(NotificationServices services)
+        public async void InitNotifications(NotificationServices services)
         {
-            //load previous tokens
-            RestoreTokens();
-            
             ValidServices = services;
+
+            //load previous tokens, before the current channel id replaces a stored one
+            await RestoreTokens();
+            
             //share the urban airship channel id if possible
             if (services.HasFlag(NotificationServices.UrbanAirship))
             {
@@ -274,7 +275,10 @@ namespace TorvaNia.Droid
         
         /// <summary>
         /// Firebase messaging service found through the MESSAGING_EVENT intent filter. Each message
-        /// goes to Airship so Airship pushes arrive over the same Firebase channel.
+        /// goes to Airship so Airship pushes arrive over the same Firebase channel. Firebase hands
+        /// new registration tokens to this service too: on a new token it builds a fresh
+        /// PushHandler_droid, restores the stored tokens and saves the new one under the "Firebase"
+        /// key.
         /// </summary>
         [Service]
         [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
@@ -297,27 +301,12 @@ namespace TorvaNia.Droid
 
                 await Task.FromResult<object>(null);
             }
-        }
 
-
-
-        /// <summary>
-        /// On a new token it builds a fresh PushHandler_droid, restores the stored tokens and saves
-        /// the Firebase token under the "Firebase" key.
-        /// </summary>
-        [Service]
-        [IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
-        [Obsolete]
-        public class MyFirebaseIIDService : FirebaseMessagingService
-        {
-            public override void OnNewToken(string s)
+            public override async void OnNewToken(string s)
             {
-                // The token is read from FirebaseInstanceId, not from the s parameter.
-                var refreshedToken = FirebaseInstanceId.Instance.Token;
-                
                 PushHandler_droid ph = new PushHandler_droid();
-                ph.RestoreTokens();
-                ph.AddOrUpdateToken("Firebase", refreshedToken);
+                await ph.RestoreTokens();
+                ph.AddOrUpdateToken("Firebase", s);
                 ph.SaveTokens();
             }
         }

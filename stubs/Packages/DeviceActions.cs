@@ -79,6 +79,9 @@ namespace PackagesStandIn
         /// <summary>TORVANIA_OFFLINE=1 makes the phone report no network.</summary>
         public static bool Offline => Environment.GetEnvironmentVariable("TORVANIA_OFFLINE") == "1";
 
+        /// <summary>TORVANIA_NO_MAIL=1 makes the phone have no app that composes mail.</summary>
+        public static bool MailAvailable => Environment.GetEnvironmentVariable("TORVANIA_NO_MAIL") != "1";
+
         /// <summary>TORVANIA_NO_FINGERPRINT=1 makes the phone have no enrolled fingerprint.</summary>
         public static bool FingerprintAvailable => Environment.GetEnvironmentVariable("TORVANIA_NO_FINGERPRINT") != "1";
     }

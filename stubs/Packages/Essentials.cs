@@ -121,10 +121,17 @@ namespace Xamarin.Essentials
         public List<string> To { get; set; } = new List<string>();
     }
 
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+    }
+
     public static class Email
     {
+        /// <summary>Throws at once, as the phone does, when no app can compose mail.</summary>
         public static Task ComposeAsync(EmailMessage message)
         {
+            if (!DeviceSettings.MailAvailable)
+                throw new FeatureNotSupportedException();
             var to = message?.To == null ? "" : string.Join(", ", message.To);
             DeviceActions.Report($"Mail to {to}; subject: {message?.Subject}; body: {message?.Body}");
             return Task.CompletedTask;

@@ -1,6 +1,7 @@
 // Stands in for Plugin.Media (Xam.Plugin.Media, not served here): the camera. Taking a photo
 // returns the picture named by TORVANIA_CAMERA_IMAGE (else the small label photo shipped in
-// this assembly), and the device screen shows that the camera was used.
+// this assembly), keeps it as the file the options name (under the temp folder's
+// torvania-camera), and the device screen shows that the camera was used.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -80,7 +81,12 @@ namespace Plugin.Media
                     stream.CopyTo(copy);
                     bytes = copy.ToArray();
                 }
-                var path = System.IO.Path.Combine(options?.Directory ?? "", options?.Name ?? "photo.jpg");
+                // The photo is kept as the named file in the named folder of the app's storage, so
+                // a name that is no plain file name fails as it would on the phone.
+                var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "torvania-camera", options?.Directory ?? "");
+                Directory.CreateDirectory(folder);
+                var path = System.IO.Path.Combine(folder, options?.Name ?? "photo.jpg");
+                File.WriteAllBytes(path, bytes);
                 DeviceActions.Report($"Camera took a photo ({System.IO.Path.GetFileName(source)}, {bytes.Length} bytes)");
                 return Task.FromResult(new MediaFile(path, bytes));
             }

@@ -74,7 +74,8 @@ namespace TorvaNia.Base.Controllers
                 Page page = await controller.GetNextPage(homeProcess);
                 // Clears back to the root without animation and then pushes home, which sets up
                 // the root-plus-home layout at index 0 and index 1.
-                await Task.WhenAll(Navigation.PopToRootAsync(false), Navigation.PushAsync(page, false));
+                await Navigation.PopToRootAsync(false);
+                await Navigation.PushAsync(page, false);
                 _CurrentProcess = homeProcess;
                 Console.WriteLine("##End Init##");
             });
@@ -173,9 +174,10 @@ namespace TorvaNia.Base.Controllers
                         if (processData is OpenAppURL)
                         {
                             var appURLData = (OpenAppURL)processData;
-                            // Only the Android key and store URL are passed here, whatever
-                            // platform the app is running on.
-                            bool appResult = await OpenApp(appURLData.AndroidAppKey, appURLData.AndroidStoreURL);
+                            // The key and store URL of the platform the app is running on.
+                            bool appResult = Device.RuntimePlatform == Device.iOS
+                                ? await OpenApp(appURLData.IOSAppKey, appURLData.IOSStoreURL)
+                                : await OpenApp(appURLData.AndroidAppKey, appURLData.AndroidStoreURL);
                         }
                         break;
                     case ProcessActionType.Logout:

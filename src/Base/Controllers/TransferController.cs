@@ -126,7 +126,7 @@ namespace TorvaNia.Base.Controllers {
         public static async Task<byte[]> TakeTransferPhoto() {
             var mediaOptions = new StoreCameraMediaOptions {
                 Directory = "Receipts",
-                Name = $"RxLabel{DateTime.UtcNow}.jpg",
+                Name = $"RxLabel{DateTime.UtcNow:yyyyMMddHHmmss}.jpg",
                 PhotoSize = PhotoSize.Medium
             };
 
@@ -153,13 +153,15 @@ namespace TorvaNia.Base.Controllers {
 
 
                         if (file != null) {
-                            var stream = file.GetStream();
-                            // The whole photo is read into one array, so its length must fit in an
-                            // int.
-                            var bytes = new byte[stream.Length];
-                            await stream.ReadAsync(bytes, 0, (int)stream.Length);
+                            using (file)
+                            using (var stream = file.GetStream()) {
+                                // The whole photo is read into one array, so its length must fit in an
+                                // int.
+                                var bytes = new byte[stream.Length];
+                                await stream.CopyToAsync(new System.IO.MemoryStream(bytes));
 
-                            return bytes;
+                                return bytes;
+                            }
                         }
 
 

@@ -48,7 +48,7 @@ namespace TorvaNia.Base.Services
         bool PushNotificationsEnabled { get; set; }
         List<PushToken> PushTokens { get; }
         void SaveTokens();
-        void RestoreTokens();
+        Task RestoreTokens();
         /// <summary>
         /// autoSave defaults to true. Pass false to add several tokens, then call SaveTokens once.
         /// </summary>

@@ -70,25 +70,21 @@ namespace TorvaNia.Base.Services
             });
         }
 
+        /// <summary>
+        /// Throws when the phone cannot compose mail, so the caller can try another way.
+        /// </summary>
         public static void SendEmail(List<string> toEmail, string subject, string body)
         {
-            try
+            var emailMessage = new EmailMessage
             {
-                var emailMessage = new EmailMessage
-                {
-                    To = toEmail,
-                    Subject = subject,
-                    Body = body,
-                };
+                To = toEmail,
+                Subject = subject,
+                Body = body,
+            };
 
-                // ComposeAsync is not awaited; the catch only sees exceptions thrown before the
-                // task is returned.
-                Email.ComposeAsync(emailMessage);
-            }
-            catch(Exception ex)
-            {
-                Analytics.LogException(ex);
-            }
+            // ComposeAsync is not awaited; the caller only sees exceptions thrown before the
+            // task is returned, such as a phone without a mail app.
+            Email.ComposeAsync(emailMessage);
         }
 
         public static bool LeaveFeedbackEmail()
@@ -112,8 +108,7 @@ namespace TorvaNia.Base.Services
 
             try
             {
-                // SendEmail catches its own exceptions, so the caller's true means the compose was
-                // started, not that mail was sent.
+                // True means the compose was started, not that mail was sent.
                 SendEmail(emails, subject, body);
                 return true;
             }

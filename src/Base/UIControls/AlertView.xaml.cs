@@ -52,7 +52,6 @@ namespace TorvaNia.Base.UIControls
 
             DialogIcon.Source = imageSource;
             DialogIcon.IsVisible = true;
-            // The icon stays visible after a later Set, because Reset does not hide it.
             DialogIcon.HeightRequest = 50;
 
             if (!String.IsNullOrEmpty(okBtnTitle))
@@ -105,6 +104,9 @@ namespace TorvaNia.Base.UIControls
             // A new source is made on each Set, so a WaitAnswer that started before this call
             // stays on the old task and is not released by later taps.
             WaitAnswerSource = new TaskCompletionSource<bool>();
+            // The icons of an earlier alert are hidden; the SetWith* calls show their own.
+            DialogIcon.IsVisible = false;
+            DialogFontIcon.IsVisible = false;
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace TorvaNia.Base.UIControls
 {
     public partial class CameraBoxView : ContentView
     {
-        public static readonly BindableProperty ClickCommandProperty = BindableProperty.Create(nameof(ClickCommand), typeof(Command), typeof(SelectedStoreView), null, BindingMode.OneWay);
+        public static readonly BindableProperty ClickCommandProperty = BindableProperty.Create(nameof(ClickCommand), typeof(Command), typeof(CameraBoxView), null, BindingMode.OneWay);
         public Command ClickCommand
         {
             get { return (Command)GetValue(ClickCommandProperty); }

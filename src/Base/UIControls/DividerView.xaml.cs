@@ -13,13 +13,16 @@ namespace TorvaNia.Base.UIControls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DividerView : ContentView
     {
-        public static readonly BindableProperty MarginPropertyName = BindableProperty.Create
+        public static readonly BindableProperty DividerMarginProperty = BindableProperty.Create
            (
-               propertyName: "Margin",
+               propertyName: nameof(DividerMargin),
                returnType: typeof(Thickness),
-               declaringType: typeof(string),
+               declaringType: typeof(DividerView),
                defaultValue: new Thickness(0,0,0,0),
-               defaultBindingMode: BindingMode.TwoWay
+               defaultBindingMode: BindingMode.TwoWay,
+               // The image copies the margin only when it is built, so it is rebuilt on every
+               // change, whether set here, by a binding or by a style.
+               propertyChanged: (bindable, oldValue, newValue) => ((DividerView)bindable).RebuildLayout()
            );
 
         public Thickness DividerMargin
@@ -27,15 +30,12 @@ namespace TorvaNia.Base.UIControls
             get
             {
                 ThicknessTypeConverter converter = new ThicknessTypeConverter();
-                object value = this.GetValue(MarginPropertyName);
+                object value = this.GetValue(DividerMarginProperty);
                 return (Thickness)value;
             }
             set
             {
-                this.SetValue(MarginPropertyName, value);
-                // The image copies the margin only when it is built, so it is rebuilt to show the
-                // new value.
-                this.RebuildLayout();
+                this.SetValue(DividerMarginProperty, value);
             }
         }
 

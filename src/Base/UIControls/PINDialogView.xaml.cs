@@ -107,9 +107,7 @@ namespace TorvaNia.Base.UIControls
             // Setting Text here raises TextChanged again; the cleaned text is passed back through
             // Clean, and the handler ends once the value stops changing.
             idNumberEntry.Text = Validator.Instance.PhoneNumber.Clean(newTextValue);
-            // An empty entry leaves Pin.vcPIN at its last non-empty value rather than clearing it.
-            if (idNumberEntry.Text.Length == 0)
-                return;
+            // An emptied entry clears Pin.vcPIN too, so erased digits are never submitted.
             // Pin must already have been given by Set, since typing writes straight into it.
             Pin.vcPIN = idNumberEntry.Text;
         }

@@ -84,10 +84,7 @@ namespace TorvaNia.Base.UIControls
             // finds nothing to strip and so ends the repeat. Clean is a phone-number cleaner, so
             // the PIN keeps whatever that cleaner keeps.
             source.Text = Validator.Instance.PhoneNumber.Clean(newValue);
-            // An empty field never reaches PIN, so erasing every digit leaves the bound PIN at its
-            // last non-empty value.
-            if (source.Text.Length == 0) return;
-
+            // An emptied field clears PIN too, so erased digits are never submitted.
             PIN = source.Text;
 
         }

@@ -28,6 +28,10 @@ namespace TorvaNia.Base.UIControls
             InitializeComponent();
             var storelist = GetStoreList(filters);
             StoreList.Content = storelist;
+            if (filters != null && filters.Length != 0)
+            {
+                UpdateStoreFilters(filters);
+            }
         }
 
         public void UpdateStoreFilters(string[] filters)
@@ -196,11 +200,6 @@ namespace TorvaNia.Base.UIControls
                     };
 
                     stores.Children.Add(new StoreListViewItem(store, detailsTapped, savetapped));
-                }
-
-                if (filters != null && filters.Length != 0)
-                {
-                    UpdateStoreFilters(filters);
                 }
             }
             return container;

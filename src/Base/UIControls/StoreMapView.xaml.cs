@@ -46,10 +46,11 @@ namespace TorvaNia.Base.UIControls
             {
                 // Null or empty filters show every store. Otherwise a store needs every filter,
                 // with names compared as given and no lowercasing. A store with null vcFilters
-                // passes all filters.
-                if (filters == null || (filters.Length == 0) || filters.All(s => store.vcFilters == null || store.vcFilters.Contains(s)))
+                // passes all filters. A store without a latitude or longitude gets no pin, as it
+                // is left out of the span too.
+                if (store.fLatitude != null && store.fLongitude != null
+                    && (filters == null || (filters.Length == 0) || filters.All(s => store.vcFilters == null || store.vcFilters.Contains(s))))
                 {
-                    // These casts throw for a store whose latitude or longitude is null.
                     var pin = new Pin
                     {
                         Position = new Position((double)store.fLatitude, (double)store.fLongitude),

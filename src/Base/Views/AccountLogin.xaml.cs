@@ -26,11 +26,12 @@ namespace TorvaNia.Base.Views
         {
             FromSettings = fromSettings;
             InitializeComponent();
-            if (AppConfigs.IsBiometricsEnabled && !fromProfile)
+            if (AppConfigs.IsBiometricsEnabled && SessionSettings.UseFingerPrint && !fromProfile)
             {
                 
-                // Starts biometric sign-in as soon as the page is built, without a tap, when a
-                // username is saved. It is skipped when the page is opened from the profile.
+                // Starts biometric sign-in as soon as the page is built, without a tap, when the
+                // user has it switched on and a username is saved. It is skipped when the page is
+                // opened from the profile.
                 CheckForFingerprint();
             }
         }

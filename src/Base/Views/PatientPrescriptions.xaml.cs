@@ -29,8 +29,8 @@ namespace TorvaNia.Base.Views
 		private BottomButtonsView RefillButtons;
 		private int AmountRefillSelected;
 		/// <summary>
-		/// This collects every refillable item across all groups. It is only appended to and never
-		/// cleared, so a rebuild after a second refresh adds the new items to the old ones.
+		/// This collects every refillable item across all groups of the list shown; a rebuild of
+		/// the list starts it afresh.
 		/// </summary>
 		private List<PrescriptionItem> RefillableItem = new List<PrescriptionItem>();
 		private TabbedButtonsModel RefillButtonsInfo = new TabbedButtonsModel
@@ -85,8 +85,9 @@ namespace TorvaNia.Base.Views
 
 			TitleBar.TitleBarText = Patient.vcFirstName + " " + Patient.vcLastName;
 
-			// These handlers are attached on every refresh, so several refreshes of one instance
-			// would fire each handler more than once.
+			// The tab buttons are new on every refresh (BasePageTabbed), so their handlers are
+			// attached once each; the scroll handler is taken off first for the same reason.
+			PrescriptionsViewContainer.Scrolled -= OnScroll;
 			PrescriptionsViewContainer.Scrolled += OnScroll;
 
 			TabButtons.Button1Clicked += delegate(object source, EventArgs args)
@@ -319,6 +320,7 @@ namespace TorvaNia.Base.Views
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     HorizontalOptions = LayoutOptions.Fill
                 };
+                RefillableItem.Clear();
 
 				if (Prescriptions.ReadyPickup.Count > 0)
 				{

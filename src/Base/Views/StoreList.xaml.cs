@@ -403,8 +403,8 @@ namespace TorvaNia.Base.Views
 
 		public void LoadStoreListView() 
 		{
-			// The list view is built once and reused on refresh, and that build also creates
-			// StoreListViewCtrl.
+			// The list view is built and added once and kept on refresh, and that build also
+			// creates StoreListViewCtrl.
 			if(GeneratedStoreListView == null)
 			{
 				var storeListView = new StackLayout { 
@@ -460,8 +460,8 @@ namespace TorvaNia.Base.Views
 					}
 				};
 				GeneratedStoreListView = storeListView;
+				StoreListView.Children.Add(GeneratedStoreListView);
 			}
-			StoreListView.Children.Add(GeneratedStoreListView);
 		}
 
 		#endregion

@@ -64,8 +64,8 @@ namespace TorvaNia.Base.Views
         public void LoadCurrentLocationView()
         {
 
-            // The view and its tap handler are built only on the first refresh. Later refreshes
-            // reuse the same instance, so the handler is attached once.
+            // The view and its tap handler are built and added only on the first refresh. Later
+            // refreshes keep the same instance, so the handler is attached once.
             if (GeneratedCurrentLocationView == null)
             {
                 var tappedGesture = new TapGestureRecognizer();
@@ -77,11 +77,9 @@ namespace TorvaNia.Base.Views
                 GeneratedCurrentLocationView = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 5 };
 
                 GeneratedCurrentLocationView.Children.Add(GetCurrentLocationView(tappedGesture));
-            }
 
-            // This add runs on every refresh, including the first, and always uses the cached
-            // instance.
-            CurrentLocationView.Children.Add(GeneratedCurrentLocationView);
+                CurrentLocationView.Children.Add(GeneratedCurrentLocationView);
+            }
         }
 
         public StackLayout GetCurrentLocationView(TapGestureRecognizer tappedGesture)

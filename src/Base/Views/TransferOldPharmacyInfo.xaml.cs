@@ -170,10 +170,9 @@ namespace TorvaNia.Base.Views
                 CameraBoxControl.LabelText = "";
                 CameraBoxControl.InstructionText = AppResources.Get( "CameraBoxView_InstructionAfter" );
                 CameraBoxControl.IsAfter = true;
-                // The stream is created once and reused by the factory, so the image source reads
-                // the same stream each time it is loaded.
-                var stream = new System.IO.MemoryStream( Data.ImageTransfer.bTransferImage );
-                CameraBoxControl.IconSource = ImageSource.FromStream( () => { return stream; } );
+                // The factory opens a new stream over the photo each time the image is loaded.
+                var image = Data.ImageTransfer.bTransferImage;
+                CameraBoxControl.IconSource = ImageSource.FromStream( () => { return new System.IO.MemoryStream( image ); } );
             }
             else
             {

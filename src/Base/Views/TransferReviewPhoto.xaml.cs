@@ -20,10 +20,9 @@ namespace TorvaNia.Base.Views
             Data = data;
             InitializeComponent();
             TitleBar.TitleBarText = "Transfer Rx";
-            // The stream is created once and the factory returns that same instance, so the image
-            // can be decoded from it only once while the stream is positioned at the start.
-            var stream = (new System.IO.MemoryStream(data.ImageTransfer.bTransferImage));
-            ReviewPhoto.Source = ImageSource.FromStream(() => stream);
+            // The factory opens a new stream over the photo each time the image is loaded.
+            var image = data.ImageTransfer.bTransferImage;
+            ReviewPhoto.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(image));
             // Height is set to the screen width, giving a square area; Aspect.Fill stretches the
             // photo to it without keeping its proportions.
             ReviewPhoto.HeightRequest = Services.Screen.Width;

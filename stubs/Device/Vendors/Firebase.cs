@@ -1,7 +1,7 @@
 // Stands in for Firebase on the device (Firebase.Messaging, Firebase.Iid, Firebase.Analytics) and
 // the Google Play services task it answers with (Android.Gms.Tasks). An FCM message arriving is
-// handed to the app's messaging service (the one with the MESSAGING_EVENT intent filter); the
-// install's token is handed to the app's services when the process starts.
+// handed to the app's messaging service (the one with the MESSAGING_EVENT intent filter), and so
+// is the install's token when the process starts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -158,7 +158,6 @@ namespace DeviceStandIn
     public static class Fcm
     {
         private const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
-        private const string InstanceIdEvent = "com.google.firebase.INSTANCE_ID_EVENT";
 
         /// <summary>The app's services that listen for any of the given intent actions.</summary>
         private static IEnumerable<Firebase.Messaging.FirebaseMessagingService> Services(params string[] actions)
@@ -169,10 +168,10 @@ namespace DeviceStandIn
                 .Select(t => (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(t));
         }
 
-        /// <summary>At process start the install's token goes to the services that take new tokens.</summary>
+        /// <summary>At process start the install's token goes to the messaging services.</summary>
         internal static void HandOutToken()
         {
-            foreach (var service in Services(MessagingEvent, InstanceIdEvent))
+            foreach (var service in Services(MessagingEvent))
                 service.OnNewToken(Firebase.Iid.FirebaseInstanceId.Instance.Token);
         }
 

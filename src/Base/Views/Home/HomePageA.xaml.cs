@@ -114,17 +114,16 @@ namespace TorvaNia.Base.Views.Home
         {
             get
             {
-                Analytics.LogInfo("Banner_image_clicked", "Banner image clicked");
-
                 return new Command<string>((string arg) =>
                 {
-                    // Banners without a link do nothing when tapped. A non-empty link still has to
-                    // form a valid absolute URI, or the Uri constructor throws.
-                    if (!string.IsNullOrEmpty(arg))
+                    Analytics.LogInfo("Banner_image_clicked", "Banner image clicked");
+                    // Banners without a link, or with one that is not an absolute URI, do nothing
+                    // when tapped.
+                    if (System.Uri.TryCreate(arg, System.UriKind.Absolute, out var uri))
                     {
                         // The open is not awaited, so the tap handler returns at once while the
                         // external browser launches.
-                        _ = Browser.OpenAsync(new System.Uri(arg), new BrowserLaunchOptions { LaunchMode = BrowserLaunchMode.External });
+                        _ = Browser.OpenAsync(uri, new BrowserLaunchOptions { LaunchMode = BrowserLaunchMode.External });
                     }
                 });
             }

@@ -24,14 +24,14 @@ namespace TorvaNia.Base.Views.Home
         /// of null.
         /// </summary>
         public static readonly BindableProperty BannerImagesProperty =
-            BindableProperty.Create("BannerImages", typeof(HomeBannerItem[]), typeof(HomePageA),
+            BindableProperty.Create("BannerImages", typeof(HomeBannerItem[]), typeof(HomePageB),
                                     new HomeBannerItem[0], BindingMode.OneWay);
 
         public static readonly BindableProperty ImageHeightProperty =
-            BindableProperty.Create("ImageHeight", typeof(double), typeof(HomePageA), 30d, BindingMode.OneWay);
+            BindableProperty.Create("ImageHeight", typeof(double), typeof(HomePageB), 30d, BindingMode.OneWay);
 
         public static readonly BindableProperty ImageTapCommandProperty =
-            BindableProperty.Create("ImageTapCommand", typeof(ICommand), typeof(HomePageA), null, BindingMode.OneWay);
+            BindableProperty.Create("ImageTapCommand", typeof(ICommand), typeof(HomePageB), null, BindingMode.OneWay);
 
         IMenu SideIMenu;
         bool Initialized = false;
@@ -122,12 +122,11 @@ namespace TorvaNia.Base.Views.Home
         {
             get
             {
-                Analytics.LogInfo("Banner_image_clicked", "Banner image clicked");
                 return new Command<string>((arg) =>
                 {
-                    // Empty links are ignored. A non-empty link must be an absolute URI, or the
-                    // Uri constructor throws inside the tap command.
-                    if (!string.IsNullOrEmpty(arg)) { Browser.OpenAsync(new Uri(arg), BrowserLaunchMode.External); }
+                    Analytics.LogInfo("Banner_image_clicked", "Banner image clicked");
+                    // Empty links, and links that are not absolute URIs, are ignored.
+                    if (Uri.TryCreate(arg, UriKind.Absolute, out var uri)) { Browser.OpenAsync(uri, BrowserLaunchMode.External); }
                 });
             }
         }
@@ -372,13 +371,13 @@ namespace TorvaNia.Base.Views.Home
             // returned task then completes before the action has run.
             if (ThreadsControl.IsOnMainThread)
             {
-                await showActivityIndicator(a);
+                await showActivityIndicator(a, alertTitle);
             }
             else
             {
                 // Exceptions here are caught inside showActivityIndicator and shown as an alert,
                 // so they do not escape the queued delegate.
-                Device.BeginInvokeOnMainThread(async () => { await showActivityIndicator(a); });
+                Device.BeginInvokeOnMainThread(async () => { await showActivityIndicator(a, alertTitle); });
             }
         }
 

@@ -96,12 +96,13 @@ namespace TorvaNia.Base.Views.Home
         {
             get 
             {
-                Analytics.LogInfo("Banner_image_clicked", "Banner image clicked");
                 return new Command<string>((arg) =>
                 {
-                    if (!String.IsNullOrEmpty(arg))
+                    Analytics.LogInfo("Banner_image_clicked", "Banner image clicked");
+                    // Empty links, and links that are not absolute URIs, are ignored.
+                    if (System.Uri.TryCreate(arg, System.UriKind.Absolute, out var uri))
                     {
-                        Browser.OpenAsync(new System.Uri(arg), new BrowserLaunchOptions
+                        Browser.OpenAsync(uri, new BrowserLaunchOptions
                         {
                             LaunchMode = BrowserLaunchMode.External
                         });  
