@@ -306,7 +306,7 @@ namespace TorvaNia.Droid
             {
                 PushHandler_droid ph = new PushHandler_droid();
                 await ph.RestoreTokens();
-                ph.AddOrUpdateToken("Firebase", s);
+                ph.AddOrUpdateToken("Firebase", s, false);
                 ph.SaveTokens();
             }
         }
