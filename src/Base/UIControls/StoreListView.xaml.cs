@@ -26,7 +26,7 @@ namespace TorvaNia.Base.UIControls
             Data = data;
             Stores = stores;
             InitializeComponent();
-            var storelist = GetStoreList(filters);
+            var storelist = GetStoreList();
             StoreList.Content = storelist;
             if (filters != null && filters.Length != 0)
             {
@@ -110,7 +110,7 @@ namespace TorvaNia.Base.UIControls
             }
         }
 
-        public StackLayout GetStoreList(string[] filters)
+        public StackLayout GetStoreList()
         {
             StackLayout container = new StackLayout();
 
