@@ -1,6 +1,4 @@
-using TorvaNia.Base.ViewModels.Home;
 using TorvaNia.Base.Views.Home;
-using TorvaNia.Base.Views.StoreLocator;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;

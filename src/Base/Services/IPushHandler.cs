@@ -1,4 +1,3 @@
-using TorvaNia.Base.Utilities;
 using TorvaNia.RxWebApi;
 using System;
 using System.Collections.Generic;

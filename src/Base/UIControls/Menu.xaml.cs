@@ -1,8 +1,5 @@
 using TorvaNia.Base.Models;
-using TorvaNia.Base.Resources;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Settings;
-using TorvaNia.Base.Utilities;
 using TorvaNia.Base.ViewModels;
 using TorvaNia.RxWebApi;
 using System;

@@ -1,9 +1,7 @@
 using TorvaNia.Base.Controllers;
-using TorvaNia.Base.ViewModels.Home;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Settings;
 using TorvaNia.Base.Models;
 using TorvaNia.Base.UIControls;
 
