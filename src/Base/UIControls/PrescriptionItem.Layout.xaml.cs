@@ -1,7 +1,6 @@
 using TorvaNia.Base.i18n;
 using TorvaNia.Base.UIControls.PrescriptionItemConverter;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace TorvaNia.Base.UIControls
 {
@@ -198,7 +197,7 @@ namespace TorvaNia.Base.UIControls
 		private static string Localize(string key)
 		{
 			// ProvideValue gets a null service provider, so AppText must not need one.
-			return (string)((IMarkupExtension)new AppText { Text = key }).ProvideValue(null);
+			return (string)new AppText { Text = key }.ProvideValue(null);
 		}
 	}
 }
