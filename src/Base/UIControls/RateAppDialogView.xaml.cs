@@ -59,16 +59,16 @@ namespace TorvaNia.Base.UIControls
 
         void Yes_Clicked(object sender, EventArgs e)
         {
-            Answer = 1;
+            Answer = (int)RateAppAnswer.YES;
         }
 
         void No_Clicked(object sender, EventArgs e)
         {
-            Answer = 2;
+            Answer = (int)RateAppAnswer.NO;
         }
         void Reminder_Clicked(object sender, EventArgs e)
         {
-            Answer = 3;
+            Answer = (int)RateAppAnswer.REMINDER;
         }
         protected virtual void OnDialogShowed()
         {
