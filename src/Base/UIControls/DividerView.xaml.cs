@@ -29,9 +29,7 @@ namespace TorvaNia.Base.UIControls
         {
             get
             {
-                ThicknessTypeConverter converter = new ThicknessTypeConverter();
-                object value = this.GetValue(DividerMarginProperty);
-                return (Thickness)value;
+                return (Thickness)this.GetValue(DividerMarginProperty);
             }
             set
             {
@@ -57,12 +55,10 @@ namespace TorvaNia.Base.UIControls
 
         void RebuildLayout()
         {
-            ImageSource ImageSrc = (ImageSource)Images.ShadowDivider;
-
             // The height is fixed at 20, and Fill stretches the shadow across the full width.
             Image image = new Image
             {
-                Source = ImageSrc,
+                Source = Images.ShadowDivider,
                 HeightRequest = 20,
                 Aspect = Aspect.Fill,
                 Margin = DividerMargin

@@ -20,18 +20,18 @@ namespace TorvaNia.Base.UIControls
 
         public View TitleBarLeftArea
         {
-            get { return (View)TitleBarLeftAreaContainer.Content; }
+            get { return TitleBarLeftAreaContainer.Content; }
             set { TitleBarLeftAreaContainer.Content = value; }
         }
 
         public View TitleBarCenterArea
         {
-            get { return (View)TitleBarCenterAreaContainer.Content; }
+            get { return TitleBarCenterAreaContainer.Content; }
             set { TitleBarCenterAreaContainer.Content = value; }
         }
         public View TitleBarRightArea
         {
-            get { return (View)TitleBarRightAreaContainer.Content; }
+            get { return TitleBarRightAreaContainer.Content; }
             set { TitleBarRightAreaContainer.Content = value; }
         }
     }
