@@ -29,8 +29,7 @@ namespace TorvaNia.Base.Controllers
 
         public async Task<Page> GetNextPage(AppProcess process)
         {
-            var page = await RefillController.GetNextPage();
-            return page;
+            return await RefillController.GetNextPage();
         }
         /// <summary>
         /// Resolves the next refill page from the step flags, checked in order: Rx numbers and
@@ -84,8 +83,7 @@ namespace TorvaNia.Base.Controllers
                 return new RefillReview(data);
             }
 
-            var page = await RefillController.ValidateThenSubmitRefill(data);
-            return page;
+            return await RefillController.ValidateThenSubmitRefill(data);
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace TorvaNia.Base.Controllers
 
         public async Task<Page> GetNextPage(AppProcess process)
         {
-            var page = await Task.FromResult(StoreLocatorController.ShowStoreSearch());
-            return page;
+            return await Task.FromResult(StoreLocatorController.ShowStoreSearch());
         }
 
         #region Navigation

@@ -414,9 +414,7 @@ namespace TorvaNia.Base.UIControls
             });
             // GetAnswer is awaited after the set-up has been queued. Reset clears any previous
             // dialog before it is reused.
-            var answer = await DialogPopup.GetAnswer();
-
-            return answer;
+            return await DialogPopup.GetAnswer();
         }
 
         public async Task<bool> ShowDialog(string title, View messageView, string yesBtnTitle = null, string noBtnTitle = null)
@@ -426,9 +424,7 @@ namespace TorvaNia.Base.UIControls
                 DialogPopup.Reset();
                 DialogPopup.Set(title, messageView, yesBtnTitle, noBtnTitle);
             });
-            var answer = await DialogPopup.GetAnswer();
-
-            return answer;
+            return await DialogPopup.GetAnswer();
         }
 
         public async Task<bool> ShowDialogWithIcon(string title, string message, string imageSource, string yesBtnTitle = null, string noBtnTitle = null)
@@ -442,9 +438,7 @@ namespace TorvaNia.Base.UIControls
 
                 DialogPopup.SetWithIcon(title, messageView, imageSource, yesBtnTitle, noBtnTitle);
             });
-            var answer = await DialogPopup.GetAnswer();
-
-            return answer;
+            return await DialogPopup.GetAnswer();
         }
 
         public async Task ShowAlert(string title, string message, string okBtnTitle = null)

@@ -26,8 +26,7 @@ namespace TorvaNia.Base.UIControls
             Data = data;
             Stores = stores;
             InitializeComponent();
-            var storelist = GetStoreList();
-            StoreList.Content = storelist;
+            StoreList.Content = GetStoreList();
             if (filters != null && filters.Length != 0)
             {
                 UpdateStoreFilters(filters);
