@@ -16,7 +16,7 @@ namespace TorvaNia.Base.Controllers {
     public class TransferController : IAppProcessController {
 
         public async Task<Page> GetNextPage(AppProcess process) {
-            return await Task.FromResult(GetNextPage() as Page);
+            return await Task.FromResult(GetNextPage());
         }
 
         public static ContentPage GetNextPage(TransferModel data = null) {
@@ -84,9 +84,8 @@ namespace TorvaNia.Base.Controllers {
         /// cannot tell the two apart by type alone.
         /// </summary>
         public static async Task<string> InsertOrGetContactId(TransferModel data) {
-            var dep = DependencyService.Get<TorvaNia.RxWebApi.IWebApi>();
             // Without a registered IWebApi, the mockup API is used.
-            var api = dep ?? new TorvaNia.RxWebApi.Mockup.WebApiMockup();
+            var api = DependencyService.Get<TorvaNia.RxWebApi.IWebApi>() ?? new TorvaNia.RxWebApi.Mockup.WebApiMockup();
             if (string.IsNullOrEmpty(SessionSettings.ContactId)) {
                 var response = await api.Contact.SubmitRefillContactInfo(data.Contact);
                 if (response.error) {
