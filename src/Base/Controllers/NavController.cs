@@ -167,7 +167,7 @@ namespace TorvaNia.Base.Controllers
                         TrackNavigationEvent();
                         break;
                     case ProcessActionType.URL:
-                        var result = NavController.OpenURL(process.URL);
+                        NavController.OpenURL(process.URL);
                         break;
                     case ProcessActionType.OpenApp:
                         var processData = process.Data;

@@ -52,16 +52,6 @@ namespace TorvaNia.Base.UIControls
             }
             SetupIdNumber();
 
-            var RX = new Frame()
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                WidthRequest = 300,
-                VerticalOptions = LayoutOptions.Center,
-                HeightRequest = 300,
-                BackgroundColor = Color.White
-            };
-
-
 			// Visibility is changed on the UI thread because Set may be called from elsewhere.
 			ThreadsControl.EnsureUIThread(delegate
 			{
