@@ -43,10 +43,10 @@ namespace TorvaNia
         /// </summary>
         protected void SubscribeToFCM()
         {
-            var js = FirebaseMessaging.Instance.SubscribeToTopic("maint");
-            js.AddOnSuccessListener(new FCMOnSuccessListener<Java.Lang.Void>(data => { }));
-            js.AddOnFailureListener(new FCMOnFailureListener(ex => { }));
-            js.AddOnCompleteListener(new FCMOnCompleteListener<Java.Lang.Void>(t => { }));
+            var subscribeTask = FirebaseMessaging.Instance.SubscribeToTopic("maint");
+            subscribeTask.AddOnSuccessListener(new FCMOnSuccessListener<Java.Lang.Void>(data => { }));
+            subscribeTask.AddOnFailureListener(new FCMOnFailureListener(ex => { }));
+            subscribeTask.AddOnCompleteListener(new FCMOnCompleteListener<Java.Lang.Void>(t => { }));
         }
 
         public void Init()
