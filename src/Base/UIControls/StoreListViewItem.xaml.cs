@@ -202,14 +202,14 @@ namespace TorvaNia.Base.UIControls
             var distance = Store.fDistance > 0 ? Store.fDistance.ToString() : "0.0";
 
             // The distance shows as "0.0" whenever fDistance is not above zero.
-            Label storeNumberLabel = new Label
+            Label distanceLabel = new Label
 
             {
                 Text = distance,
                 Style = (Style)Application.Current.Resources["StoreListItemMilesLabelStyle"],
                 Margin = new Thickness(5, 0, 0, 0),
             };
-            storeListItem.Children.Add(storeNumberLabel, 0, 1);
+            storeListItem.Children.Add(distanceLabel, 0, 1);
 
             StackLayout storeTextContainer = new StackLayout
             {
