@@ -1,8 +1,8 @@
 namespace TorvaNia.RxWebApi
 {
     /// <summary>
-    /// The envelope of every API reply; the payload is in data. success is declared first so it
-    /// is the first JSON property on the wire, which the GET download's error check relies on.
+    /// The envelope of every API reply; the payload is in data. The server writes success as the
+    /// first JSON property, which the GET download's error check relies on.
     /// error is kept apart from success: callers test one or the other.
     /// </summary>
     public class ApiResponse<T>
