@@ -8,7 +8,7 @@ namespace TorvaNia.RxWebApi
     /// <summary>
     /// The public keys the API server may present when public key pinning is on
     /// (AppConfigs.EnablePublicKeyPinning), each as the base64 SHA-256 hash of its
-    /// SubjectPublicKeyInfo. The API server here is plain HTTP, so none are pinned and a pinned
+    /// SubjectPublicKeyInfo. The configured API URLs are plain HTTP, so none are pinned and a pinned
     /// check refuses every certificate.
     /// </summary>
     public static class Certificates
