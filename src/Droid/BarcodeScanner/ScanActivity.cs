@@ -94,7 +94,7 @@ namespace TorvaNia.Droid.BarcodeScanner
             paused = false;
 
             // Check for camera permission
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.Camera) != Permission.Granted)
                 {

@@ -97,7 +97,7 @@ namespace TorvaNia.Droid.BarcodeScanner
 
             // Runtime camera permission exists only from API 23. Below that, permission is granted
             // at install.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 // The permission dialog pauses and resumes this activity. Without
                 // deniedCameraAccess, a denial would trigger a new request on every resume. The
