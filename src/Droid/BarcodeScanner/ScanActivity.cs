@@ -151,8 +151,7 @@ namespace TorvaNia.Droid.BarcodeScanner
 
                     // The false flag marks a real read, and the cancel path passes true. A
                     // non-null Result ends the wait in Scanner.StartScan.
-                    ScannerResult result = new ScannerResult(code.Data, false);
-                    Scanner.Result = result;
+                    Scanner.Result = new ScannerResult(code.Data, false);
                 });
             }
 
@@ -165,8 +164,7 @@ namespace TorvaNia.Droid.BarcodeScanner
         public void CancelScanner()
         {
             Finish();
-            ScannerResult result = new ScannerResult(string.Empty, true);
-            Scanner.Result = result;
+            Scanner.Result = new ScannerResult(string.Empty, true);
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)

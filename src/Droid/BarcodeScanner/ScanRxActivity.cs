@@ -153,8 +153,7 @@ namespace TorvaNia.Droid.BarcodeScanner
 
             // Back, the license dialog and both close buttons all produce this same shape: empty
             // data with the flag true.
-            ScannerResult result = new ScannerResult(String.Empty, true);
-            ScannerRx.Result = result;
+            ScannerRx.Result = new ScannerResult(String.Empty, true);
 
         }
 
@@ -223,9 +222,7 @@ namespace TorvaNia.Droid.BarcodeScanner
             if (session.NewlyRecognizedCodes.Count > 0)
             {
                 Barcode barcode = session.NewlyRecognizedCodes[0];
-                string symbology = barcode.SymbologyName;
-
-                Console.WriteLine("barcode scanned: {0}, '{1}'", symbology, barcode.Data);
+                Console.WriteLine("barcode scanned: {0}, '{1}'", barcode.SymbologyName, barcode.Data);
 
                 GC.Collect(); // This is suggested by docs https://docs.scandit.com/stable/android/index.html#Reusing-an-Existing-License-Key
 
@@ -239,8 +236,7 @@ namespace TorvaNia.Droid.BarcodeScanner
 
                     // The flag false marks a real scan. The data comes from the barcode captured
                     // by the closure.
-                    ScannerResult result = new ScannerResult(barcode.Data, false);
-                    ScannerRx.Result = result;
+                    ScannerRx.Result = new ScannerResult(barcode.Data, false);
                 });
             }
         }
