@@ -23,10 +23,10 @@ namespace TorvaNia.Droid.i18n
                 System.Diagnostics.Debug.WriteLine("Locale: "+androidLocale);
             }
 
-            System.Globalization.CultureInfo ci1 = null;
+            System.Globalization.CultureInfo ci = null;
             try
             {
-                ci1 = new System.Globalization.CultureInfo(netLanguage);
+                ci = new System.Globalization.CultureInfo(netLanguage);
 
             }
             catch (CultureNotFoundException ex) // NOTE: best practice is to specify the exact exception  
@@ -38,18 +38,18 @@ namespace TorvaNia.Droid.i18n
                     string fallback = ToDotnetFallbackLanguage(new PlatformCulture(netLanguage));
                     System.Diagnostics.Debug.WriteLine(
                         String.Format("{0} failed, trying {1} ({2})", netLanguage, fallback, ex));
-                    ci1 = new System.Globalization.CultureInfo(fallback);
+                    ci = new System.Globalization.CultureInfo(fallback);
                 }
                 catch (CultureNotFoundException ex2) // NOTE: best practice is to specify the exact exception  
                 {
                     System.Diagnostics.Debug.WriteLine(String.Format("{0} couldn't be set, using 'en' ({1})", netLanguage, ex2));
                     // The last resort is "en", so every path ends with a culture. Only
                     // CultureNotFoundException is caught, and any other exception propagates.
-                    ci1 = new System.Globalization.CultureInfo("en");
+                    ci = new System.Globalization.CultureInfo("en");
                 }
             }
 
-            return ci1;
+            return ci;
         }
         
 
