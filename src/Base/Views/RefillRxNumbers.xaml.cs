@@ -167,9 +167,9 @@ namespace TorvaNia.Base.Views
             if (!hasDup)
             {
                 LastRxTextBox.Text = parsedBarcodeValue;
-                // Entry method 2 marks a scanned number. Manual entry sets 1 in
+                // Marks a scanned number. Manual entry sets Typed in
                 // OnRxTextBoxCompleted.
-                LastRxTextBox.RxEntryMethod = 2;
+                LastRxTextBox.RxEntryMethod = (int)RxEntryMethod.Scanned;
                 CheckAddNewRxTextBox();
             }
         }
@@ -251,7 +251,7 @@ namespace TorvaNia.Base.Views
             }
         }
 
-        private void AddNewRxTextBox(string text, bool isVisible = true, bool required = false, int method = 1, string vcCompanyStoreID = "")
+        private void AddNewRxTextBox(string text, bool isVisible = true, bool required = false, int method = (int)RxEntryMethod.Typed, string vcCompanyStoreID = "")
         {
             var newRxTextBox = new TorvaNia.Base.UIControls.RxTextBox
             {
@@ -407,7 +407,7 @@ namespace TorvaNia.Base.Views
                 bool hasDup = await CheckForDuplicatesManual(source);
                 if (!hasDup)
                 {
-                    source.RxEntryMethod = 1;
+                    source.RxEntryMethod = (int)RxEntryMethod.Typed;
                     CheckAddNewRxTextBox();
                 }
             }
