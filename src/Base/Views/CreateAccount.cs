@@ -289,7 +289,7 @@ namespace TorvaNia.Base.Views {
         /// a null service provider.
         /// </summary>
         private static string Localize(string key) {
-            return (string)((IMarkupExtension)new i18n.AppText { Text = key }).ProvideValue(null);
+            return (string)new i18n.AppText { Text = key }.ProvideValue(null);
         }
     }
 }

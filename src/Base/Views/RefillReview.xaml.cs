@@ -390,7 +390,7 @@ namespace TorvaNia.Base.Views
         {
             // This goes through the AppText markup extension with no service provider, to get the
             // same localized text the markup would produce.
-            return (string)((IMarkupExtension)new AppText { Text = key }).ProvideValue(null);
+            return (string)new AppText { Text = key }.ProvideValue(null);
         }
 	}
 }
