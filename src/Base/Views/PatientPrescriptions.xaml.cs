@@ -183,7 +183,7 @@ namespace TorvaNia.Base.Views
 		{
 			get
 			{
-				return new Command((System.Action<object>)(async obj =>
+				return new Command(async obj =>
 				{
 					await ShowActivityIndicator(
 						async delegate
@@ -194,7 +194,7 @@ namespace TorvaNia.Base.Views
 						string.Empty, 
 						true
 					);
-				}));
+				});
 			}
 		}
 
