@@ -42,8 +42,7 @@ namespace TorvaNia.Base.Views
         {
             await ShowActivityIndicator(async () =>
             {
-                // Cleared on both paths, presumably so GetNextPage does not route back to this
-                // page.
+                // Cleared on both paths, so GetNextPage does not route back to this page.
                 Data.ShowAutofill = false;
                 NavController.SwitchPage(await RefillController.GetNextPage(Data), true, 1);
             });
