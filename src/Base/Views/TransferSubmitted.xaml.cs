@@ -3,10 +3,8 @@ using TorvaNia.Base.Controllers;
 using TorvaNia.Base.i18n;
 using TorvaNia.Base.Models;
 using TorvaNia.Base.Services;
-using TorvaNia.Base.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TorvaNia.Base.Services;
 
 namespace TorvaNia.Base.Views
 {
