@@ -183,7 +183,7 @@ namespace TorvaNia.Base.Views.Home
             menuGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             menuGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            int columnIndex = 0;
+            int rowIndex = 0;
             int i = 0;
 
 
@@ -213,20 +213,18 @@ namespace TorvaNia.Base.Views.Home
                             if (i + 1 == ProcessControllerFactory.CustomMenuAOrder.Count(t => menuItems.Exists(a => a.Title == t)))
                             {
                                 View singleItem = GetMenuItemView(item);
-                                // Grid.Children.Add takes (view, left, top), so columnIndex is
-                                // used here as the row number.
-                                menuGrid.Children.Add(singleItem, 0, columnIndex);
+                                menuGrid.Children.Add(singleItem, 0, rowIndex);
                                 Grid.SetColumnSpan(singleItem, 2);
                             }
                             else
                             {
-                                menuGrid.Children.Add(GetMenuItemView(item), 0, columnIndex);
+                                menuGrid.Children.Add(GetMenuItemView(item), 0, rowIndex);
                             }
                         }
                         else
                         {
-                            menuGrid.Children.Add(GetMenuItemView(item), 1, columnIndex);
-                            columnIndex++;
+                            menuGrid.Children.Add(GetMenuItemView(item), 1, rowIndex);
+                            rowIndex++;
                         }
                         i++;
                     }
@@ -245,18 +243,18 @@ namespace TorvaNia.Base.Views.Home
                         if (i + 1 == menuItems.Count)
                         {
                             View singleItem = GetMenuItemView(item);
-                            menuGrid.Children.Add(singleItem, 0, columnIndex);
+                            menuGrid.Children.Add(singleItem, 0, rowIndex);
                             Grid.SetColumnSpan(singleItem, 2);
                         }
                         else
                         {
-                            menuGrid.Children.Add(GetMenuItemView(item), 0, columnIndex);
+                            menuGrid.Children.Add(GetMenuItemView(item), 0, rowIndex);
                         }
                     }
                     else
                     {
-                        menuGrid.Children.Add(GetMenuItemView(item), 1, columnIndex);
-                        columnIndex++;
+                        menuGrid.Children.Add(GetMenuItemView(item), 1, rowIndex);
+                        rowIndex++;
                     }
                     i++;
                 }
