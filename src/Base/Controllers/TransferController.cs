@@ -4,7 +4,6 @@ using TorvaNia.Base.Models;
 using TorvaNia.Base.Services;
 using TorvaNia.Base.Views;
 using TorvaNia.RxWebApi;
-using TorvaNia.RxWebApi.Models;
 using TorvaNia.RxWebApi.Mockup;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

@@ -44,7 +44,3 @@ namespace TorvaNia.RxWebApi
         }
     }
 }
-
-namespace TorvaNia.RxWebApi.Models
-{
-}
